@@ -1,0 +1,924 @@
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// Returns true when the node pointer that egp gives for the key differs from the pointer-sized
+    /// value held in the handle's first word. Both sides are compared as 32-bit ints.
+    /// </summary>
+    internal static bool ContainsKey(StringMapHandle* c, QString* key)
+    {
+        return (int)egp(c, key) != *(int*)c;
+    }
+
+    /// <summary>
+    /// Walks the map's level-0 forward chain from the header's first link until the chain comes
+    /// back to the header itself. Each node's payload is passed to etz, and the header is then
+    /// handed to ffm with 8, the payload size.
+    /// </summary>
+    internal static void ClearStringMap(StringMapHandle* c, QMapData* d)
+    {
+        QMapData.Node* node = d->forward[0];
+        while (node != (QMapData.Node*)d) {
+            // The next link is read before the current node is handed to etz, so the walk never
+            // reads a link out of a node that has already been processed.
+            QMapData.Node* current = node;
+            node = node->forward[0];
+            // The payload sits 8 bytes before the node pointer and holds two 4-byte strings, the
+            // key at +0 and the value at +4. For example, a node at 0x1008 gives a key at 0x1000
+            // and a value at 0x1004.
+            StringPairNode* pair = (StringPairNode*)((int)current - 8);
+            etz((QString*)pair);
+            etz((QString*)((int)pair + 4));
+        }
+        ffm(d, 8u);
+    }
+
+    /// <summary>
+    /// Same walk as ClearStringMap. Here the payload is a string key at node-8 followed by a plain
+    /// int, so only the key goes to etz and the int needs no cleanup.
+    /// </summary>
+    internal static void ClearKeyMap(IntMapHandle* c, QMapData* d)
+    {
+        QMapData.Node* node = d->forward[0];
+        while (node != (QMapData.Node*)d) {
+            QMapData.Node* current = node;
+            node = node->forward[0];
+            etz((QString*)((int)current - 8));
+        }
+        ffm(d, 8u);
+    }
+
+    /// <summary>
+    /// Does nothing for a null data pointer. Otherwise it calls FreeStarList, which deletes every
+    /// entry before the block itself, but only when etx returns false for the shared data.
+    /// </summary>
+    internal static void ReleaseStorage(StarListHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data)) {
+            FreeStarList(c, *(QListData.Data**)c);
+        }
+    }
+
+    internal static void AppendStarEntry(StarListHandle* c, grabber.StarsTisch* t)
+    {
+        // When evj reports the data with 1, the list is first rebuilt through ClearStarList, so
+        // the new slot from eww lands in data this handle holds alone.
+        if (evj(*(QListData.Data**)c, 1)) {
+            ClearStarList(c);
+        }
+        StarListHandle.Node* node = (StarListHandle.Node*)eww((QListData*)c);
+        // Each entry is a separate 32-byte heap object built by dyz from the caller's record. The
+        // list stores only the pointer.
+        grabber.StarsTisch* copy = (grabber.StarsTisch*)@new(32u);
+        grabber.StarsTisch* entry;
+        try {
+            // A failed allocation stores a null pointer in the slot rather than throwing here.
+            // FreeStarList skips null entries later.
+            entry = (copy == (grabber.StarsTisch*)null) ? (grabber.StarsTisch*)null : dyz(copy, t);
+        }
+        catch {
+            delete((void*)copy);
+            throw;
+        }
+        *(grabber.StarsTisch**)node = entry;
+    }
+
+    /// <summary>
+    /// Releases only the list block itself with qFree, never individual elements. It acts only when
+    /// the data pointer is non-null, etx returns false and etv with 0 returns true.
+    /// </summary>
+    internal static void FreeOwnerList(ListOwnerHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+            qFree(*(void**)c);
+        }
+    }
+
+    /// <summary>
+    /// Same release rule as FreeOwnerList: a non-null block is freed only when etx is false and etv
+    /// with 0 is true.
+    /// </summary>
+    internal static void FreeHandleList(IntHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+            qFree(*(void**)c);
+        }
+    }
+
+    /// <summary>
+    /// Any index that is negative or not below evm's result is ignored silently. For a list of size
+    /// 3, index 3 or -1 leaves it untouched.
+    /// </summary>
+    internal static void RemoveListItemAt(IntHandle* c, int i)
+    {
+        // edw runs before evn and ffk, so the removal acts on the list only after that preparatory
+        // call.
+        if (i >= 0 && i < evm((QListData*)c)) {
+            edw(c);
+            evn((QListData*)c, i);
+            ffk((QListData*)c, i);
+        }
+    }
+
+    /// <summary>
+    /// Stores ffi's result for the given position in the first word of d. It returns d itself, so
+    /// the caller can use the same buffer it passed in.
+    /// </summary>
+    internal static IntHandle.iterator* GetIteratorAt(IntHandle* c, IntHandle.iterator* d, IntHandle.iterator* pos)
+    {
+        *(int*)d = ffi((QListData*)c, *(int*)pos);
+        return d;
+    }
+
+    /// <summary>
+    /// The old data pointer is taken from eug between the calls on the list. It is freed with qFree
+    /// only if etx is false and etv with 0 is true; otherwise it stays alive.
+    /// </summary>
+    internal static void DetachListHandle(IntHandle* c)
+    {
+        eua((QListData*)c);
+        QListData.Data* oldData = eug((QListData*)c);
+        eub((QListData*)c);
+        eua((QListData*)c);
+        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+            qFree((void*)oldData);
+        }
+    }
+
+    /// <summary>
+    /// Same guarded release as the other handle freers: null is ignored, and qFree runs only when
+    /// etx is false and etv with 0 succeeds.
+    /// </summary>
+    internal static void FreeBufferHandle(BufferHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+            qFree(*(void**)c);
+        }
+    }
+
+    /// <summary>
+    /// Same guarded release for table handles. Elements are not visited, only the block is freed.
+    /// </summary>
+    internal static void FreeTableHandle(TableHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+            qFree(*(void**)c);
+        }
+    }
+
+    /// <summary>
+    /// Copies ints from [_First, _Last) to _Ptr and returns the address just past the copied block.
+    /// For _First=0x100 and _Last=0x10C, count is 3 and cb is 12, so the result is _Ptr+12.
+    /// </summary>
+    internal static int* CopyRangeForward(std.RangeCopyAllocator* c, int* _First, int* _Last, int* _Ptr)
+    {
+        int count = (int)(_Last - _First);
+        int cb = count * 4;
+
+        // An empty range skips memmove_s entirely. memmove_s also copes with source and
+        // destination overlapping.
+        if (count > 0) {
+            memmove_s((void*)_Ptr, (uint)cb, (void*)_First, (uint)cb);
+        }
+        return (int*)((int)_Ptr + cb);
+    }
+
+    /// <summary>
+    /// Copies [_First, _Last) so that the copied block ends exactly at _Dest, and returns its new
+    /// start. With 3 ints and _Dest=0x200, the block starts at 0x1F4.
+    /// </summary>
+    internal static int* CopyRangeBackward(int* _First, int* _Last, int* _Dest)
+    {
+        int count = (int)(_Last - _First);
+        int cb = count * 4;
+        int* _NewLast = (int*)((int)_Dest - cb);
+
+        if (count > 0) {
+            memmove_s((void*)_NewLast, (uint)cb, (void*)_First, (uint)cb);
+        }
+        return _NewLast;
+    }
+
+    /// <summary>
+    /// Unlike DetachListHandle, this does any work only when evj reports the current data with 1.
+    /// Otherwise the handle is left as it is.
+    /// </summary>
+    internal static void DetachBufferHandle(BufferHandle* c)
+    {
+        if (evj(*(QListData.Data**)c, 1)) {
+            eua((QListData*)c);
+            QListData.Data* oldData = eug((QListData*)c);
+            eub((QListData*)c);
+            eua((QListData*)c);
+            if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+                qFree((void*)oldData);
+            }
+        }
+    }
+
+    /// <summary>
+    /// oldBegin is captured before eug is called, because the elements are then copied out of the
+    /// old array into the range between eua and eub via ehf.
+    /// </summary>
+    internal static void ClearNodeList(NodeListHandle* c)
+    {
+        NodeListHandle.Node* oldBegin = (NodeListHandle.Node*)eua((QListData*)c);
+        QListData.Data* oldData = eug((QListData*)c);
+        ehf(c, (NodeListHandle.Node*)eua((QListData*)c), (NodeListHandle.Node*)eub((QListData*)c), oldBegin);
+        // The old block is released through FreeNodeList only when etx returns false for it. If
+        // etx returns true, nothing is deleted and the block stays as it is.
+        if (!etx((QBasicAtomicInt*)oldData)) {
+            FreeNodeList(c, oldData);
+        }
+    }
+
+    /// <summary>
+    /// The ints at offsets 12 and 8 of the block select the end and begin slots of a 4-byte pointer
+    /// array that starts at offset 20. Slot k lies at d+20+k*4.
+    /// </summary>
+    internal static void FreeNodeList(NodeListHandle* c, QListData.Data* d)
+    {
+        NodeListHandle.Node* n = (NodeListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 12) << 2));
+        NodeListHandle.Node* b = (NodeListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 8) << 2));
+        // Deletes the stored pointers from the last slot back to the first. For begin 2 and end 5,
+        // it deletes the pointers at d+36, d+32 and d+28, in that order.
+        if (b != n) {
+            for (; n != (NodeListHandle.Node*)b; ) {
+                n = (NodeListHandle.Node*)((int)n - 4);
+                delete((void*)*(int*)n);
+            }
+        }
+        // The block itself is freed only when etv with 0 returns true. The per-element deletes
+        // above always run first.
+        if (etv((QBasicAtomicInt*)d, 0)) {
+            qFree((void*)d);
+        }
+    }
+
+    internal static void DetachContainerHandle(ContainerHandle* c)
+    {
+        eua((QListData*)c);
+        QListData.Data* oldData = eug((QListData*)c);
+        eub((QListData*)c);
+        eua((QListData*)c);
+        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+            qFree((void*)oldData);
+        }
+    }
+
+    /// <summary>
+    /// ffn allocates a node with an 8-byte payload in front of it. The key string is built at
+    /// payload+0 and the value at payload+4, and the node pointer, not the payload, is returned.
+    /// </summary>
+    internal static QMapData.Node* InsertStringPair(StringMapHandle* c, QMapData* d, QMapData.Node** update, QString* key, QString* value)
+    {
+        QMapData.Node* node = ffn(d, update, 8u);
+
+        StringPairNode* new_elem = (StringPairNode*)((int)node - 8);
+        try {
+            if (new_elem != (StringPairNode*)null) {
+                // ety copy-builds the key into raw memory. If that throws, the placement delete
+                // runs on the same address and the exception propagates.
+                ety((QString*)new_elem, key);
+            }
+        }
+        catch {
+            delete((void*)(QString*)new_elem, (void*)new_elem);
+            throw;
+        }
+
+        // The value is built only after the key succeeded. A throw here releases just the value's
+        // address before rethrowing.
+        QString* v2 = (QString*)((int)new_elem + 4);
+        try {
+            if (v2 != (QString*)null) {
+                ety(v2, value);
+            }
+        }
+        catch {
+            delete((void*)v2, (void*)(QString*)((int)new_elem + 4));
+            throw;
+        }
+
+        return node;
+    }
+
+    /// <summary>
+    /// Same node layout as InsertStringPair, except the second 4 bytes hold an int. That int is
+    /// copied by plain assignment, so only the key step can throw.
+    /// </summary>
+    internal static QMapData.Node* InsertKeyIntPair(IntMapHandle* c, QMapData* d, QMapData.Node** update, QString* key, int* value)
+    {
+        QMapData.Node* node = ffn(d, update, 8u);
+
+        KeyIntNode* new_elem = (KeyIntNode*)((int)node - 8);
+        try {
+            if (new_elem != (KeyIntNode*)null) {
+                ety((QString*)new_elem, key);
+            }
+        }
+        catch {
+            delete((void*)(QString*)new_elem, (void*)new_elem);
+            throw;
+        }
+
+        int* v3 = (int*)((int)new_elem + 4);
+        if (v3 != (int*)null) {
+            *v3 = *value;
+        }
+
+        return node;
+    }
+
+    /// <summary>
+    /// Mirrors ClearNodeList, but CopyStarEntries makes a fresh 32-byte copy of each entry, so the
+    /// old and new arrays never share entry objects.
+    /// </summary>
+    internal static void ClearStarList(StarListHandle* c)
+    {
+        StarListHandle.Node* oldBegin = (StarListHandle.Node*)eua((QListData*)c);
+        QListData.Data* oldData = eug((QListData*)c);
+        CopyStarEntries(c, (StarListHandle.Node*)eua((QListData*)c), (StarListHandle.Node*)eub((QListData*)c), oldBegin);
+        if (!etx((QBasicAtomicInt*)oldData)) {
+            FreeStarList(c, oldData);
+        }
+    }
+
+    /// <summary>
+    /// Walks the same begin and end slots as FreeNodeList, from the end backward. Each non-null
+    /// entry goes through dyy before its memory is deleted, and null slots are skipped.
+    /// </summary>
+    internal static void FreeStarList(StarListHandle* c, QListData.Data* d)
+    {
+        StarListHandle.Node* n = (StarListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 12) << 2));
+        StarListHandle.Node* b = (StarListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 8) << 2));
+        if (b != n) {
+            for (; n != (StarListHandle.Node*)b; ) {
+                n = (StarListHandle.Node*)((int)n - 4);
+                grabber.StarsTisch* entry = *(grabber.StarsTisch**)n;
+                if (entry != (grabber.StarsTisch*)null) {
+                    dyy(entry);
+                    delete((void*)entry);
+                }
+            }
+        }
+        // The list block is freed with qFree only after all entries are handled, and only when etv
+        // with 0 returns true.
+        if (etv((QBasicAtomicInt*)d, 0)) {
+            qFree((void*)d);
+        }
+    }
+
+    /// <summary>
+    /// Each slot in [_First, _Last) keeps its own GC handle. Only that handle's Target is pointed
+    /// at the object _Val's handle refers to, so the slots end up referencing one object without
+    /// sharing a handle.
+    /// </summary>
+    internal static void FillHandleTargets(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Val)
+    {
+        for (; _First != (HandleSlot*)_Last; ) {
+            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Val);
+            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_First);
+            target.Target = source.Target;
+            _First = (HandleSlot*)((int)_First + 4);
+        }
+    }
+
+    /// <summary>
+    /// Creates a new GCHandle for the object referenced by _Val's handle and writes it into _Ptr.
+    /// The two slots then hold separate handles that must each be freed on their own.
+    /// </summary>
+    internal static void AllocateHandle(std.OpaqueRecordA* c, HandleSlot* _Ptr, HandleSlot* _Val)
+    {
+        void* place = _Ptr;
+        try {
+            if (_Ptr != (HandleSlot*)null) {
+                System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Val);
+                *(int*)_Ptr = (int)(System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(source.Target);
+            }
+        }
+        catch {
+            delete((void*)_Ptr, place);
+            throw;
+        }
+    }
+
+    /// <summary>
+    /// Frees the slot's GC handle and then zeroes the slot, so the freed handle value does not
+    /// remain in it.
+    /// </summary>
+    internal static void FreeHandle(std.OpaqueRecordA* c, HandleSlot* _Ptr)
+    {
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Ptr);
+        handle.Free();
+        *(int*)_Ptr = 0;
+    }
+
+    internal static void CopyStarEntries(StarListHandle* c, StarListHandle.Node* from, StarListHandle.Node* to, StarListHandle.Node* src)
+    {
+        // Destination slots run from 'from' to 'to' in 4-byte steps. src advances only after a
+        // successful allocation and copy, so a null allocation stores null without consuming a
+        // source entry.
+        for (; from != (StarListHandle.Node*)to; ) {
+            grabber.StarsTisch* t = (grabber.StarsTisch*)@new(32u);
+            grabber.StarsTisch* entry;
+            try {
+                if (t != (grabber.StarsTisch*)null) {
+                    entry = dyz(t, *(grabber.StarsTisch**)src);
+                    src = (StarListHandle.Node*)((int)src + 4);
+                }
+                else {
+                    entry = (grabber.StarsTisch*)null;
+                }
+            }
+            catch {
+                delete((void*)t);
+                throw;
+            }
+
+            *(grabber.StarsTisch**)from = entry;
+            from = (StarListHandle.Node*)((int)from + 4);
+        }
+    }
+
+    /// <summary>
+    /// Same sequence as DetachListHandle: eua, eug, eub and eua again, then a guarded qFree of the
+    /// old block when etx is false and etv with 0 is true.
+    /// </summary>
+    internal static void DetachSequenceOwner(ListOwnerHandle* c)
+    {
+        eua((QListData*)c);
+        QListData.Data* oldData = eug((QListData*)c);
+        eub((QListData*)c);
+        eua((QListData*)c);
+        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+            qFree((void*)oldData);
+        }
+    }
+
+    /// <summary>
+    /// Walks source and destination forward in 4-byte steps and retargets each existing destination
+    /// handle to the source handle's object. No handle is allocated or freed. The three tag
+    /// parameters are never read.
+    /// </summary>
+    internal static HandleSlot* CopyHandlesForward(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Dest, std.forward_iterator_tag iteratorTag, std._Nonscalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
+    {
+        for (; _First != (HandleSlot*)_Last; ) {
+            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_First);
+            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Dest);
+            target.Target = source.Target;
+            _Dest = (HandleSlot*)((int)_Dest + 4);
+            _First = (HandleSlot*)((int)_First + 4);
+        }
+        return _Dest;
+    }
+
+    /// <summary>
+    /// Walks both ranges from their ends toward the start, so a destination that overlaps the
+    /// source from above is written before its source slots are read. It returns the first
+    /// destination slot written.
+    /// </summary>
+    internal static HandleSlot* CopyHandlesBackward(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Dest, std.forward_iterator_tag iteratorTag, std._Nonscalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
+    {
+        while (_Last != (HandleSlot*)_First) {
+            _Last = (HandleSlot*)((int)_Last - 4);
+            _Dest = (HandleSlot*)((int)_Dest - 4);
+            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Last);
+            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Dest);
+            target.Target = source.Target;
+        }
+        return _Dest;
+    }
+
+    /// <summary>
+    /// Stores the pointer in the field at offset 28 of c and always reports true.
+    /// </summary>
+    internal static bool SetControlStatus(Layout* c, CStat* s)
+    {
+        *(CStat**)((int)c + 28) = s;
+        return true;
+    }
+
+    /// <summary>
+    /// Clears the same offset-28 pointer that SetControlStatus sets, and only then passes the event
+    /// on to fgq.
+    /// </summary>
+    internal static void ResetAndForwardMouseEvent(Layout* c, QMouseEvent* @event)
+    {
+        *(CStat**)((int)c + 28) = (CStat*)null;
+        fgq((QEvent*)@event);
+    }
+
+    /// <summary>
+    /// Leaves the event entirely unhandled by design of the empty body; nothing is stored or
+    /// forwarded.
+    /// </summary>
+    internal static void NoOpMouseEvent(Layout* c, QMouseEvent* @event)
+    {
+    }
+
+    /// <summary>
+    /// Same guarded release as the other handle freers: null is skipped, and qFree runs only when
+    /// etx is false and etv with 0 is true.
+    /// </summary>
+    internal static void FreeSequenceHandle(SequenceHandle* c)
+    {
+        QListData.Data* data = *(QListData.Data**)c;
+        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+            qFree(*(void**)c);
+        }
+    }
+
+    /// <summary>
+    /// Stores offset72*3+i at offset 68. For offset72=1 and i=2, that value is 5.
+    /// </summary>
+    internal static void SetActiveSlot(SlotManager* c, int i)
+    {
+        *(int*)((int)c + 68) = *(int*)((int)c + 72) * 3 + i;
+        // For i from 0 to 2, all six pointers at offsets 92 to 112 are first passed to eyj with
+        // true, then one is passed with false. For i=0 that one lies at 100+4*offset72, for i=1 at
+        // 92+4*offset72, and for i=2 at 108+4*offset72; with offset72=1 and i=0 it is the pointer
+        // at 104.
+        if (i == 0) {
+            eyj(*(CStat**)((int)c + 92), true);
+            eyj(*(CStat**)((int)c + 108), true);
+            eyj(*(CStat**)((int)c + 100), true);
+            eyj(*(CStat**)((int)c + 96), true);
+            eyj(*(CStat**)((int)c + 112), true);
+            eyj(*(CStat**)((int)c + 104), true);
+            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), false);
+        }
+        else if (i == 1) {
+            eyj(*(CStat**)((int)c + 92), true);
+            eyj(*(CStat**)((int)c + 108), true);
+            eyj(*(CStat**)((int)c + 100), true);
+            eyj(*(CStat**)((int)c + 96), true);
+            eyj(*(CStat**)((int)c + 112), true);
+            eyj(*(CStat**)((int)c + 104), true);
+            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), false);
+        }
+        else if (i == 2) {
+            eyj(*(CStat**)((int)c + 92), true);
+            eyj(*(CStat**)((int)c + 108), true);
+            eyj(*(CStat**)((int)c + 100), true);
+            eyj(*(CStat**)((int)c + 96), true);
+            eyj(*(CStat**)((int)c + 112), true);
+            eyj(*(CStat**)((int)c + 104), true);
+            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), false);
+        }
+        // eio runs for every i, including values outside 0 to 2 that only update offset 68.
+        eio(c);
+    }
+
+    /// <summary>
+    /// The value at offset 68 modulo 3 keeps the position within the group while the new offset72
+    /// is applied. For an old value of 4 and i=2, SetActiveSlot is called with 1 and stores 7.
+    /// </summary>
+    internal static void SetSlotOffset(SlotManager* c, int i)
+    {
+        *(int*)((int)c + 72) = i;
+        SetActiveSlot(c, *(int*)((int)c + 68) % 3);
+    }
+
+    /// <summary>
+    /// Applies option 0, read from the widget at offset 28, to the selected pointer, exactly as
+    /// ApplyFlag with 0 does.
+    /// </summary>
+    internal static void RefreshSlotZero(SlotManager* c)
+    {
+        ApplyFlag(c, 0);
+    }
+
+    /// <summary>
+    /// Reads fgk from the widget at offset 32 and passes it to ehv on one pointer: 92+4*offset72
+    /// when offset 68 holds 0, 100+4*offset72 when it holds 1, or 108+4*offset72 when it holds 2.
+    /// fhb then runs on that pointer; any other value does nothing.
+    /// </summary>
+    internal static void ApplyFlagOne(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 32));
+        if (*(int*)((int)c + 68) == 0) {
+            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Same selection as ApplyFlagOne, but reads the widget at offset 40 and uses ehw. This matches
+    /// ApplyFlag with 2.
+    /// </summary>
+    internal static void ApplyFlagTwo(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 40));
+        if (*(int*)((int)c + 68) == 0) {
+            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 36, not 40, and applies it with ehx to the selected pointer. This
+    /// matches ApplyFlag with 3.
+    /// </summary>
+    internal static void ApplyFlagThree(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 36));
+        if (*(int*)((int)c + 68) == 0) {
+            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 44 and applies it with ehy, then calls fhb on the same pointer.
+    /// </summary>
+    internal static void ApplyFlagFour(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 44));
+        if (*(int*)((int)c + 68) == 0) {
+            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 48 and applies it with ehz to the pointer chosen by offsets 68
+    /// and 72.
+    /// </summary>
+    internal static void ApplyFlagFive(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 48));
+        if (*(int*)((int)c + 68) == 0) {
+            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 52 and applies it with eia. Nothing changes unless offset 68
+    /// holds 0, 1 or 2.
+    /// </summary>
+    internal static void ApplyFlagSix(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 52));
+        if (*(int*)((int)c + 68) == 0) {
+            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 56 and applies it with eib, followed by fhb on the same pointer.
+    /// </summary>
+    internal static void ApplyFlagSeven(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 56));
+        if (*(int*)((int)c + 68) == 0) {
+            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 60 and applies it with eic to the selected pointer.
+    /// </summary>
+    internal static void ApplyFlagEight(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 60));
+        if (*(int*)((int)c + 68) == 0) {
+            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    /// <summary>
+    /// Reads the widget at offset 64 and applies it with eid. This is the same as ApplyFlag with 9.
+    /// </summary>
+    internal static void ApplyFlagNine(SlotManager* c)
+    {
+        bool flag = fgk(*(QWidget**)((int)c + 64));
+        if (*(int*)((int)c + 68) == 0) {
+            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        if (*(int*)((int)c + 68) == 2) {
+            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+
+    internal static void ApplyFlag(SlotManager* c, int v)
+    {
+        // For v from 0 to 9, fgk reads the flag from widget offsets 28, 32, 40, 36, 44, 48, 52,
+        // 56, 60 and 64 in that order. Any other v keeps the flag false.
+        bool flag = false;
+        if (v == 0) {
+            flag = fgk(*(QWidget**)((int)c + 28));
+        }
+        else if (v == 1) {
+            flag = fgk(*(QWidget**)((int)c + 32));
+        }
+        else if (v == 2) {
+            flag = fgk(*(QWidget**)((int)c + 40));
+        }
+        else if (v == 3) {
+            flag = fgk(*(QWidget**)((int)c + 36));
+        }
+        else if (v == 4) {
+            flag = fgk(*(QWidget**)((int)c + 44));
+        }
+        else if (v == 5) {
+            flag = fgk(*(QWidget**)((int)c + 48));
+        }
+        else if (v == 6) {
+            flag = fgk(*(QWidget**)((int)c + 52));
+        }
+        else if (v == 7) {
+            flag = fgk(*(QWidget**)((int)c + 56));
+        }
+        else if (v == 8) {
+            flag = fgk(*(QWidget**)((int)c + 60));
+        }
+        else if (v == 9) {
+            flag = fgk(*(QWidget**)((int)c + 64));
+        }
+        // The value at offset 68 picks the base, 92, 100 or 108, and offset72 adds 4 bytes per
+        // step. For offset72=1 and a stored 0, the pointer at 96 is used; when the stored value is
+        // outside 0 to 2, nothing happens at all.
+        if (*(int*)((int)c + 68) == 0) {
+            if (v == 0) {
+                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 1) {
+                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 2) {
+                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 3) {
+                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 4) {
+                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 5) {
+                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 6) {
+                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 7) {
+                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 8) {
+                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            else if (v == 9) {
+                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            }
+            // fhb runs after the setter even when v is outside 0 to 9 and no setter was called, so
+            // an unknown option still triggers this call on the selected pointer.
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+        }
+        if (*(int*)((int)c + 68) == 1) {
+            if (v == 0) {
+                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 1) {
+                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 2) {
+                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 3) {
+                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 4) {
+                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 5) {
+                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 6) {
+                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 7) {
+                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 8) {
+                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            else if (v == 9) {
+                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            }
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+        }
+        // For a stored 2 the base is 108. With offset72=1, options are applied to the pointer at
+        // 112, the last of the six at offsets 92 to 112.
+        if (*(int*)((int)c + 68) == 2) {
+            if (v == 0) {
+                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 1) {
+                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 2) {
+                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 3) {
+                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 4) {
+                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 5) {
+                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 6) {
+                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 7) {
+                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 8) {
+                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            else if (v == 9) {
+                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            }
+            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+        }
+    }
+}

@@ -534,15 +534,16 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Stores offset72*3+i at offset 68. For offset72=1 and i=2, that value is 5.
+    /// Stores the slot i at offset 68, where ApplyFlag and eio read it as 0, 1 or 2, and shows its
+    /// panel.
     /// </summary>
     internal static void SetActiveSlot(SlotManager* c, int i)
     {
-        *(int*)((int)c + 68) = *(int*)((int)c + 72) * 3 + i;
+        *(int*)((int)c + 68) = i;
         // For i from 0 to 2, all six pointers at offsets 92 to 112 are first passed to eyj with
-        // true, then one is passed with false. For i=0 that one lies at 100+4*offset72, for i=1 at
-        // 92+4*offset72, and for i=2 at 108+4*offset72; with offset72=1 and i=0 it is the pointer
-        // at 104.
+        // true, then one is passed with false. For i=0 that one lies at 92+4*offset72, for i=1 at
+        // 100+4*offset72, and for i=2 at 108+4*offset72; with offset72=1 and i=0 it is the pointer
+        // at 96.
         if (i == 0) {
             eyj(*(CStat**)((int)c + 92), true);
             eyj(*(CStat**)((int)c + 108), true);
@@ -550,7 +551,7 @@ internal unsafe partial class Module1
             eyj(*(CStat**)((int)c + 96), true);
             eyj(*(CStat**)((int)c + 112), true);
             eyj(*(CStat**)((int)c + 104), true);
-            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), false);
+            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), false);
         }
         else if (i == 1) {
             eyj(*(CStat**)((int)c + 92), true);
@@ -559,7 +560,7 @@ internal unsafe partial class Module1
             eyj(*(CStat**)((int)c + 96), true);
             eyj(*(CStat**)((int)c + 112), true);
             eyj(*(CStat**)((int)c + 104), true);
-            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), false);
+            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), false);
         }
         else if (i == 2) {
             eyj(*(CStat**)((int)c + 92), true);
@@ -575,8 +576,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The value at offset 68 modulo 3 keeps the position within the group while the new offset72
-    /// is applied. For an old value of 4 and i=2, SetActiveSlot is called with 1 and stores 7.
+    /// The value at offset 68 modulo 3 keeps the slot while the new offset72 is applied. For an old
+    /// value of 1 and i=1, SetActiveSlot is called with 1, stores 1 and shows the pointer at 104.
     /// </summary>
     internal static void SetSlotOffset(SlotManager* c, int i)
     {

@@ -348,11 +348,6 @@ public unsafe class Module1Tests
         return m;
     }
 
-    static int Panel(SlotManager* m, int offset)
-    {
-        return Int(m, offset);
-    }
-
     static int Box(SlotManager* m, int offset)
     {
         return Int((void*)Int(m, offset), 0);
@@ -362,22 +357,22 @@ public unsafe class Module1Tests
     public void ActiveSlotShowsItsPanelAndTheBoxesApplyToIt()
     {
         SlotManager* m = Dialog();
-        Module1.ehx((CStat*)Panel(m, 104), true);
+        Module1.ehx((CStat*)Int(m, 104), true);
 
         Module1.SetActiveSlot(m, 1);
         Module1.SetSlotOffset(m, 1);
         Assert.Equal(1, Int(m, 68));
         for (int offset = 92; offset <= 112; offset += 4) {
-            Assert.Equal(offset == 104 ? 0 : 1, Int((void*)Panel(m, offset), 0));
+            Assert.Equal(offset == 104 ? 0 : 1, Int((void*)Int(m, offset), 0));
         }
         Assert.Equal(1, Box(m, 36));
         Assert.Equal(0, Box(m, 40));
 
         *(int*)Int(m, 40) = 1;
         Module1.ApplyFlagTwo(m);
-        Assert.Equal(1, Int((void*)Panel(m, 104), 12));
-        Assert.Equal(1, Int((void*)Panel(m, 104), 44));
-        Assert.Equal(0, Int((void*)Panel(m, 100), 12));
+        Assert.Equal(1, Int((void*)Int(m, 104), 12));
+        Assert.Equal(1, Int((void*)Int(m, 104), 44));
+        Assert.Equal(0, Int((void*)Int(m, 100), 12));
     }
 
     [Fact]
@@ -398,22 +393,33 @@ public unsafe class Module1Tests
             c => Module1.ApplyFlagNine((SlotManager*)c),
         };
         int[] boxes = { 28, 32, 40, 36, 44, 48, 52, 56, 60, 64 };
-        int panel = Panel(m, 108);
-        for (int v = 0; v < 10; v++) {
-            *(int*)Int(m, boxes[v]) = 1;
-            handlers[v]((IntPtr)m);
-            Assert.Equal(1, Int((void*)panel, 4 + 4 * v));
-            Assert.Equal(2 * v + 1, Int((void*)panel, 44));
-            *(int*)Int(m, boxes[v]) = 0;
-            Module1.ApplyFlag(m, v);
-            Assert.Equal(0, Int((void*)panel, 4 + 4 * v));
+        // Only box v is checked when option v is applied: the handlers to panel 108 of slot 2,
+        // then ApplyFlag to panel 92 of slot 0, whose options (none on) eio loads into the boxes.
+        for (int pass = 0; pass < 2; pass++) {
+            int panel = Int(m, 108 - 16 * pass);
+            for (int v = 0; v < 10; v++) {
+                *(int*)Int(m, boxes[v]) = 1;
+                if (pass == 0) {
+                    handlers[v]((IntPtr)m);
+                }
+                else {
+                    Module1.ApplyFlag(m, v);
+                }
+                *(int*)Int(m, boxes[v]) = 0;
+                for (int k = 0; k < 10; k++) {
+                    Assert.Equal(k <= v ? 1 : 0, Int((void*)panel, 4 + 4 * k));
+                }
+                Assert.Equal(v + 1, Int((void*)panel, 44));
+            }
+            Module1.SetActiveSlot(m, 0);
         }
 
         // An unknown option sets nothing but still refreshes; an unknown slot reaches no panel.
+        int shown = Int(m, 92);
         Module1.ApplyFlag(m, 10);
-        Assert.Equal(21, Int((void*)panel, 44));
+        Assert.Equal(11, Int((void*)shown, 44));
         Module1.SetActiveSlot(m, 3);
         Module1.ApplyFlag(m, 0);
-        Assert.Equal(21, Int((void*)panel, 44));
+        Assert.Equal(11, Int((void*)shown, 44));
     }
 }

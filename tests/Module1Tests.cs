@@ -373,6 +373,11 @@ public unsafe class Module1Tests
         Assert.Equal(1, Int((void*)Int(m, 104), 12));
         Assert.Equal(1, Int((void*)Int(m, 104), 44));
         Assert.Equal(0, Int((void*)Int(m, 100), 12));
+
+        Module1.SetActiveSlot(m, 0);
+        for (int offset = 92; offset <= 112; offset += 4) {
+            Assert.Equal(offset == 96 ? 0 : 1, Int((void*)Int(m, offset), 0));
+        }
     }
 
     [Fact]

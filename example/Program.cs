@@ -2,36 +2,10 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using static Heap;
 
 internal static unsafe class Program
 {
-    /// <summary>A zeroed block on the module's heap, where everything it is handed must live.</summary>
-    static T* New<T>(int bytes) where T : unmanaged
-    {
-        byte* p = (byte*)Module1.@new((uint)bytes);
-        for (int k = 0; k < bytes; k++) {
-            p[k] = 0;
-        }
-        return (T*)p;
-    }
-
-    /// <summary>A list handle on a new empty block.</summary>
-    static T* List<T>() where T : unmanaged
-    {
-        T* h = New<T>(8);
-        *(QListData.Data**)h = QListData.NewBlock();
-        return h;
-    }
-
-    /// <summary>A second holder of h's block, as QList's copy constructor makes it.</summary>
-    static T* Share<T>(T* h) where T : unmanaged
-    {
-        T* other = New<T>(8);
-        *(QListData.Data**)other = *(QListData.Data**)h;
-        ++*(int*)*(int*)h;
-        return other;
-    }
-
     /// <summary>The list's 4-byte slots.</summary>
     static int[] Slots(void* h)
     {

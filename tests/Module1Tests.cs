@@ -1,39 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
 using Xunit;
+using static Heap;
 
 // The stand-in heap is one shared static.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public unsafe class Module1Tests
 {
-    /// <summary>A zeroed heap block of the given size.</summary>
-    static T* New<T>(int bytes) where T : unmanaged
-    {
-        byte* p = (byte*)Module1.@new((uint)bytes);
-        for (int k = 0; k < bytes; k++) {
-            p[k] = 0;
-        }
-        return (T*)p;
-    }
-
-    /// <summary>A list handle on a new empty block.</summary>
-    static T* List<T>() where T : unmanaged
-    {
-        T* h = New<T>(8);
-        *(QListData.Data**)h = QListData.NewBlock();
-        return h;
-    }
-
-    /// <summary>A second holder of h's block, as QList's copy constructor makes it.</summary>
-    static T* Share<T>(T* h) where T : unmanaged
-    {
-        T* other = New<T>(8);
-        *(QListData.Data**)other = *(QListData.Data**)h;
-        ++*(int*)*(int*)h;
-        return other;
-    }
-
     static int Int(void* p, int offset)
     {
         return *(int*)((int)p + offset);

@@ -98,7 +98,6 @@ internal unsafe struct SequenceHandle
 internal unsafe struct QMapData
 {
     internal Node** forward;
-    internal Node* link;
 
     /// <summary>
     /// A map node: its payload (key, value) lies in front of it, forward points at its link at +8.
@@ -106,7 +105,6 @@ internal unsafe struct QMapData
     internal struct Node
     {
         internal Node** forward;
-        internal Node* link;
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ internal static unsafe class Program
     /// <summary>The list's 4-byte slots.</summary>
     static int[] Slots(void* h)
     {
-        return Enumerable.Range(0, Module1.evm((QListData*)h)).Select(i => *(int*)Module1.evn((QListData*)h, i)).ToArray();
+        return Enumerable.Range(0, Module1.ListSize((QListData*)h)).Select(i => *(int*)Module1.ListAt((QListData*)h, i)).ToArray();
     }
 
     static void Main()
@@ -61,14 +61,14 @@ internal static unsafe class Program
         Console.WriteLine("-- int list");
         IntHandle* ints = List<IntHandle>();
         for (int v = 10; v <= 50; v += 10) {
-            *(int*)Module1.eww((QListData*)ints) = v;
+            *(int*)Module1.ListAppend((QListData*)ints) = v;
         }
         Module1.RemoveListItemAt(ints, -1);
         Module1.RemoveListItemAt(ints, 5);
         Module1.RemoveListItemAt(ints, 1);
         Console.WriteLine("after removing -1, 5 and 1: [{0}]", string.Join(", ", Slots(ints)));
         IntHandle.iterator* it = New<IntHandle.iterator>(8);
-        it->i = (int)Module1.evn((QListData*)ints, 0);
+        it->i = (int)Module1.ListAt((QListData*)ints, 0);
         Module1.GetIteratorAt(ints, it + 1, it);
         Console.WriteLine("erased at 0, next holds {0}: [{1}]", *(int*)it[1].i, string.Join(", ", Slots(ints)));
         IntHandle* copy = Share(ints);
@@ -102,7 +102,7 @@ internal static unsafe class Program
         for (int v = 1; v <= 3; v++) {
             int* element = New<int>(4);
             *element = v * 11;
-            *(int*)Module1.eww((QListData*)nodes) = (int)element;
+            *(int*)Module1.ListAppend((QListData*)nodes) = (int)element;
         }
         NodeListHandle* shared = Share(nodes);
         Module1.ClearNodeList(nodes);
@@ -110,7 +110,7 @@ internal static unsafe class Program
         Console.WriteLine("copied: {0}\noriginal: {1}", Elements(nodes), Elements(shared));
         foreach (NodeListHandle* holder in new[] { (IntPtr)nodes, (IntPtr)shared }) {
             QListData.Data* d = *(QListData.Data**)holder;
-            if (!Module1.etx((QBasicAtomicInt*)d)) {
+            if (!Module1.Deref((QBasicAtomicInt*)d)) {
                 Module1.FreeNodeList(holder, d);
             }
         }

@@ -1,24 +1,24 @@
 internal unsafe partial class Module1
 {
     /// <summary>
-    /// Returns true when the node pointer that egp gives for the key differs from the pointer-sized
+    /// Returns true when the node pointer that FindNode gives for the key differs from the pointer-sized
     /// value held in the handle's first word. Both sides are compared as 32-bit ints.
     /// </summary>
     internal static bool ContainsKey(StringMapHandle* c, QString* key)
     {
-        return (int)egp(c, key) != *(int*)c;
+        return (int)FindNode(c, key) != *(int*)c;
     }
 
     /// <summary>
     /// Walks the map's level-0 forward chain from the header's first link until the chain comes
-    /// back to the header itself. Each node's payload is passed to etz, and the header is then
-    /// handed to ffm with 8, the payload size.
+    /// back to the header itself. Each node's payload is passed to DestroyString, and the header is then
+    /// handed to FreeMapData with 8, the payload size.
     /// </summary>
     internal static void ClearStringMap(StringMapHandle* c, QMapData* d)
     {
         QMapData.Node* node = d->forward[0];
         while (node != (QMapData.Node*)d) {
-            // The next link is read before the current node is handed to etz, so the walk never
+            // The next link is read before the current node is handed to DestroyString, so the walk never
             // reads a link out of a node that has already been processed.
             QMapData.Node* current = node;
             node = node->forward[0];
@@ -26,15 +26,15 @@ internal unsafe partial class Module1
             // key at +0 and the value at +4. For example, a node at 0x1008 gives a key at 0x1000
             // and a value at 0x1004.
             StringPairNode* pair = (StringPairNode*)((int)current - 8);
-            etz((QString*)pair);
-            etz((QString*)((int)pair + 4));
+            DestroyString((QString*)pair);
+            DestroyString((QString*)((int)pair + 4));
         }
-        ffm(d, 8u);
+        FreeMapData(d, 8u);
     }
 
     /// <summary>
     /// Same walk as ClearStringMap. Here the payload is a string key at node-8 followed by a plain
-    /// int, so only the key goes to etz and the int needs no cleanup.
+    /// int, so only the key goes to DestroyString and the int needs no cleanup.
     /// </summary>
     internal static void ClearKeyMap(IntMapHandle* c, QMapData* d)
     {
@@ -42,31 +42,31 @@ internal unsafe partial class Module1
         while (node != (QMapData.Node*)d) {
             QMapData.Node* current = node;
             node = node->forward[0];
-            etz((QString*)((int)current - 8));
+            DestroyString((QString*)((int)current - 8));
         }
-        ffm(d, 8u);
+        FreeMapData(d, 8u);
     }
 
     /// <summary>
     /// Does nothing for a null data pointer. Otherwise it calls FreeStarList, which deletes every
-    /// entry before the block itself, but only when etx returns false for the shared data.
+    /// entry before the block itself, but only when Deref returns false for the shared data.
     /// </summary>
     internal static void ReleaseStorage(StarListHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data)) {
             FreeStarList(c, *(QListData.Data**)c);
         }
     }
 
     internal static void AppendStarEntry(StarListHandle* c, grabber.StarsTisch* t)
     {
-        // When evj reports the data with 1, the list is first rebuilt through ClearStarList, so
-        // the new slot from eww lands in data this handle holds alone.
-        if (evj(*(QListData.Data**)c, 1)) {
+        // When RefNotEquals reports the data with 1, the list is first rebuilt through ClearStarList, so
+        // the new slot from ListAppend lands in data this handle holds alone.
+        if (RefNotEquals(*(QListData.Data**)c, 1)) {
             ClearStarList(c);
         }
-        StarListHandle.Node* node = (StarListHandle.Node*)eww((QListData*)c);
+        StarListHandle.Node* node = (StarListHandle.Node*)ListAppend((QListData*)c);
         // Each entry is a separate 32-byte heap object built by dyz from the caller's record. The
         // list stores only the pointer.
         grabber.StarsTisch* copy = (grabber.StarsTisch*)@new(32u);
@@ -85,76 +85,76 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Releases only the list block itself with qFree, never individual elements. It acts only when
-    /// the data pointer is non-null, etx returns false and etv with 0 returns true.
+    /// the data pointer is non-null, Deref returns false and AtomicEquals with 0 returns true.
     /// </summary>
     internal static void FreeOwnerList(ListOwnerHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
 
     /// <summary>
-    /// Same release rule as FreeOwnerList: a non-null block is freed only when etx is false and etv
+    /// Same release rule as FreeOwnerList: a non-null block is freed only when Deref is false and AtomicEquals
     /// with 0 is true.
     /// </summary>
     internal static void FreeHandleList(IntHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
 
     /// <summary>
-    /// Any index that is negative or not below evm's result is ignored silently. For a list of size
+    /// Any index that is negative or not below ListSize's result is ignored silently. For a list of size
     /// 3, index 3 or -1 leaves it untouched.
     /// </summary>
     internal static void RemoveListItemAt(IntHandle* c, int i)
     {
-        // edw runs before evn and ffk, so the removal acts on the list only after that preparatory
+        // DetachIfShared runs before ListAt and ListRemove, so the removal acts on the list only after that preparatory
         // call.
-        if (i >= 0 && i < evm((QListData*)c)) {
-            edw(c);
-            evn((QListData*)c, i);
-            ffk((QListData*)c, i);
+        if (i >= 0 && i < ListSize((QListData*)c)) {
+            DetachIfShared(c);
+            ListAt((QListData*)c, i);
+            ListRemove((QListData*)c, i);
         }
     }
 
     /// <summary>
-    /// Stores ffi's result for the given position in the first word of d. It returns d itself, so
+    /// Stores ListErase's result for the given position in the first word of d. It returns d itself, so
     /// the caller can use the same buffer it passed in.
     /// </summary>
     internal static IntHandle.iterator* GetIteratorAt(IntHandle* c, IntHandle.iterator* d, IntHandle.iterator* pos)
     {
-        *(int*)d = ffi((QListData*)c, *(int*)pos);
+        *(int*)d = ListErase((QListData*)c, *(int*)pos);
         return d;
     }
 
     /// <summary>
-    /// The old data pointer is taken from eug between the calls on the list. It is freed with qFree
-    /// only if etx is false and etv with 0 is true; otherwise it stays alive.
+    /// The old data pointer is taken from ListDetach between the calls on the list. It is freed with qFree
+    /// only if Deref is false and AtomicEquals with 0 is true; otherwise it stays alive.
     /// </summary>
     internal static void DetachListHandle(IntHandle* c)
     {
-        eua((QListData*)c);
-        QListData.Data* oldData = eug((QListData*)c);
-        eub((QListData*)c);
-        eua((QListData*)c);
-        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+        ListBegin((QListData*)c);
+        QListData.Data* oldData = ListDetach((QListData*)c);
+        ListEnd((QListData*)c);
+        ListBegin((QListData*)c);
+        if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
             qFree((void*)oldData);
         }
     }
 
     /// <summary>
     /// Same guarded release as the other handle freers: null is ignored, and qFree runs only when
-    /// etx is false and etv with 0 succeeds.
+    /// Deref is false and AtomicEquals with 0 succeeds.
     /// </summary>
     internal static void FreeBufferHandle(BufferHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -165,7 +165,7 @@ internal unsafe partial class Module1
     internal static void FreeTableHandle(TableHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -204,34 +204,34 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Unlike DetachListHandle, this does any work only when evj reports the current data with 1.
+    /// Unlike DetachListHandle, this does any work only when RefNotEquals reports the current data with 1.
     /// Otherwise the handle is left as it is.
     /// </summary>
     internal static void DetachBufferHandle(BufferHandle* c)
     {
-        if (evj(*(QListData.Data**)c, 1)) {
-            eua((QListData*)c);
-            QListData.Data* oldData = eug((QListData*)c);
-            eub((QListData*)c);
-            eua((QListData*)c);
-            if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+        if (RefNotEquals(*(QListData.Data**)c, 1)) {
+            ListBegin((QListData*)c);
+            QListData.Data* oldData = ListDetach((QListData*)c);
+            ListEnd((QListData*)c);
+            ListBegin((QListData*)c);
+            if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
                 qFree((void*)oldData);
             }
         }
     }
 
     /// <summary>
-    /// oldBegin is captured before eug is called, because the elements are then copied out of the
-    /// old array into the range between eua and eub via ehf.
+    /// oldBegin is captured before ListDetach is called, because the elements are then copied out of the
+    /// old array into the range between ListBegin and ListEnd via NodeCopy.
     /// </summary>
     internal static void ClearNodeList(NodeListHandle* c)
     {
-        NodeListHandle.Node* oldBegin = (NodeListHandle.Node*)eua((QListData*)c);
-        QListData.Data* oldData = eug((QListData*)c);
-        ehf(c, (NodeListHandle.Node*)eua((QListData*)c), (NodeListHandle.Node*)eub((QListData*)c), oldBegin);
-        // The old block is released through FreeNodeList only when etx returns false for it. If
-        // etx returns true, nothing is deleted and the block stays as it is.
-        if (!etx((QBasicAtomicInt*)oldData)) {
+        NodeListHandle.Node* oldBegin = (NodeListHandle.Node*)ListBegin((QListData*)c);
+        QListData.Data* oldData = ListDetach((QListData*)c);
+        NodeCopy(c, (NodeListHandle.Node*)ListBegin((QListData*)c), (NodeListHandle.Node*)ListEnd((QListData*)c), oldBegin);
+        // The old block is released through FreeNodeList only when Deref returns false for it. If
+        // Deref returns true, nothing is deleted and the block stays as it is.
+        if (!Deref((QBasicAtomicInt*)oldData)) {
             FreeNodeList(c, oldData);
         }
     }
@@ -252,38 +252,38 @@ internal unsafe partial class Module1
                 delete((void*)*(int*)n);
             }
         }
-        // The block itself is freed only when etv with 0 returns true. The per-element deletes
+        // The block itself is freed only when AtomicEquals with 0 returns true. The per-element deletes
         // above always run first.
-        if (etv((QBasicAtomicInt*)d, 0)) {
+        if (AtomicEquals((QBasicAtomicInt*)d, 0)) {
             qFree((void*)d);
         }
     }
 
     internal static void DetachContainerHandle(ContainerHandle* c)
     {
-        eua((QListData*)c);
-        QListData.Data* oldData = eug((QListData*)c);
-        eub((QListData*)c);
-        eua((QListData*)c);
-        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+        ListBegin((QListData*)c);
+        QListData.Data* oldData = ListDetach((QListData*)c);
+        ListEnd((QListData*)c);
+        ListBegin((QListData*)c);
+        if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
             qFree((void*)oldData);
         }
     }
 
     /// <summary>
-    /// ffn allocates a node with an 8-byte payload in front of it. The key string is built at
+    /// NodeCreate allocates a node with an 8-byte payload in front of it. The key string is built at
     /// payload+0 and the value at payload+4, and the node pointer, not the payload, is returned.
     /// </summary>
     internal static QMapData.Node* InsertStringPair(StringMapHandle* c, QMapData* d, QMapData.Node** update, QString* key, QString* value)
     {
-        QMapData.Node* node = ffn(d, update, 8u);
+        QMapData.Node* node = NodeCreate(d, update, 8u);
 
         StringPairNode* new_elem = (StringPairNode*)((int)node - 8);
         try {
             if (new_elem != (StringPairNode*)null) {
-                // ety copy-builds the key into raw memory. If that throws, the placement delete
+                // CopyString copy-builds the key into raw memory. If that throws, the placement delete
                 // runs on the same address and the exception propagates.
-                ety((QString*)new_elem, key);
+                CopyString((QString*)new_elem, key);
             }
         }
         catch {
@@ -296,7 +296,7 @@ internal unsafe partial class Module1
         QString* v2 = (QString*)((int)new_elem + 4);
         try {
             if (v2 != (QString*)null) {
-                ety(v2, value);
+                CopyString(v2, value);
             }
         }
         catch {
@@ -313,12 +313,12 @@ internal unsafe partial class Module1
     /// </summary>
     internal static QMapData.Node* InsertKeyIntPair(IntMapHandle* c, QMapData* d, QMapData.Node** update, QString* key, int* value)
     {
-        QMapData.Node* node = ffn(d, update, 8u);
+        QMapData.Node* node = NodeCreate(d, update, 8u);
 
         KeyIntNode* new_elem = (KeyIntNode*)((int)node - 8);
         try {
             if (new_elem != (KeyIntNode*)null) {
-                ety((QString*)new_elem, key);
+                CopyString((QString*)new_elem, key);
             }
         }
         catch {
@@ -340,10 +340,10 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ClearStarList(StarListHandle* c)
     {
-        StarListHandle.Node* oldBegin = (StarListHandle.Node*)eua((QListData*)c);
-        QListData.Data* oldData = eug((QListData*)c);
-        CopyStarEntries(c, (StarListHandle.Node*)eua((QListData*)c), (StarListHandle.Node*)eub((QListData*)c), oldBegin);
-        if (!etx((QBasicAtomicInt*)oldData)) {
+        StarListHandle.Node* oldBegin = (StarListHandle.Node*)ListBegin((QListData*)c);
+        QListData.Data* oldData = ListDetach((QListData*)c);
+        CopyStarEntries(c, (StarListHandle.Node*)ListBegin((QListData*)c), (StarListHandle.Node*)ListEnd((QListData*)c), oldBegin);
+        if (!Deref((QBasicAtomicInt*)oldData)) {
             FreeStarList(c, oldData);
         }
     }
@@ -366,9 +366,9 @@ internal unsafe partial class Module1
                 }
             }
         }
-        // The list block is freed with qFree only after all entries are handled, and only when etv
+        // The list block is freed with qFree only after all entries are handled, and only when AtomicEquals
         // with 0 returns true.
-        if (etv((QBasicAtomicInt*)d, 0)) {
+        if (AtomicEquals((QBasicAtomicInt*)d, 0)) {
             qFree((void*)d);
         }
     }
@@ -446,16 +446,16 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Same sequence as DetachListHandle: eua, eug, eub and eua again, then a guarded qFree of the
-    /// old block when etx is false and etv with 0 is true.
+    /// Same sequence as DetachListHandle: ListBegin, ListDetach, ListEnd and ListBegin again, then a guarded qFree of the
+    /// old block when Deref is false and AtomicEquals with 0 is true.
     /// </summary>
     internal static void DetachSequenceOwner(ListOwnerHandle* c)
     {
-        eua((QListData*)c);
-        QListData.Data* oldData = eug((QListData*)c);
-        eub((QListData*)c);
-        eua((QListData*)c);
-        if (!etx((QBasicAtomicInt*)oldData) && etv((QBasicAtomicInt*)oldData, 0)) {
+        ListBegin((QListData*)c);
+        QListData.Data* oldData = ListDetach((QListData*)c);
+        ListEnd((QListData*)c);
+        ListBegin((QListData*)c);
+        if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
             qFree((void*)oldData);
         }
     }
@@ -505,12 +505,12 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Clears the same offset-28 pointer that SetControlStatus sets, and only then passes the event
-    /// on to fgq.
+    /// on to IgnoreEvent.
     /// </summary>
     internal static void ResetAndForwardMouseEvent(Layout* c, QMouseEvent* @event)
     {
         *(CStat**)((int)c + 28) = (CStat*)null;
-        fgq((QEvent*)@event);
+        IgnoreEvent((QEvent*)@event);
     }
 
     /// <summary>
@@ -523,12 +523,12 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Same guarded release as the other handle freers: null is skipped, and qFree runs only when
-    /// etx is false and etv with 0 is true.
+    /// Deref is false and AtomicEquals with 0 is true.
     /// </summary>
     internal static void FreeSequenceHandle(SequenceHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !etx((QBasicAtomicInt*)data) && etv((QBasicAtomicInt*)data, 0)) {
+        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -595,13 +595,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Reads fgk from the widget at offset 32 and passes it to ehv on one pointer: 92+4*offset72
+    /// Reads IsChecked from the widget at offset 32 and passes it to ehv on one pointer: 92+4*offset72
     /// when offset 68 holds 0, 100+4*offset72 when it holds 1, or 108+4*offset72 when it holds 2.
     /// fhb then runs on that pointer; any other value does nothing.
     /// </summary>
     internal static void ApplyFlagOne(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 32));
+        bool flag = IsChecked(*(QWidget**)((int)c + 32));
         if (*(int*)((int)c + 68) == 0) {
             ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -622,7 +622,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagTwo(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 40));
+        bool flag = IsChecked(*(QWidget**)((int)c + 40));
         if (*(int*)((int)c + 68) == 0) {
             ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -643,7 +643,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagThree(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 36));
+        bool flag = IsChecked(*(QWidget**)((int)c + 36));
         if (*(int*)((int)c + 68) == 0) {
             ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -663,7 +663,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagFour(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 44));
+        bool flag = IsChecked(*(QWidget**)((int)c + 44));
         if (*(int*)((int)c + 68) == 0) {
             ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -684,7 +684,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagFive(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 48));
+        bool flag = IsChecked(*(QWidget**)((int)c + 48));
         if (*(int*)((int)c + 68) == 0) {
             ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -705,7 +705,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagSix(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 52));
+        bool flag = IsChecked(*(QWidget**)((int)c + 52));
         if (*(int*)((int)c + 68) == 0) {
             eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -725,7 +725,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagSeven(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 56));
+        bool flag = IsChecked(*(QWidget**)((int)c + 56));
         if (*(int*)((int)c + 68) == 0) {
             eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -745,7 +745,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagEight(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 60));
+        bool flag = IsChecked(*(QWidget**)((int)c + 60));
         if (*(int*)((int)c + 68) == 0) {
             eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -765,7 +765,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ApplyFlagNine(SlotManager* c)
     {
-        bool flag = fgk(*(QWidget**)((int)c + 64));
+        bool flag = IsChecked(*(QWidget**)((int)c + 64));
         if (*(int*)((int)c + 68) == 0) {
             eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
@@ -782,38 +782,38 @@ internal unsafe partial class Module1
 
     internal static void ApplyFlag(SlotManager* c, int v)
     {
-        // For v from 0 to 9, fgk reads the flag from widget offsets 28, 32, 40, 36, 44, 48, 52,
+        // For v from 0 to 9, IsChecked reads the flag from widget offsets 28, 32, 40, 36, 44, 48, 52,
         // 56, 60 and 64 in that order. Any other v keeps the flag false.
         bool flag = false;
         if (v == 0) {
-            flag = fgk(*(QWidget**)((int)c + 28));
+            flag = IsChecked(*(QWidget**)((int)c + 28));
         }
         else if (v == 1) {
-            flag = fgk(*(QWidget**)((int)c + 32));
+            flag = IsChecked(*(QWidget**)((int)c + 32));
         }
         else if (v == 2) {
-            flag = fgk(*(QWidget**)((int)c + 40));
+            flag = IsChecked(*(QWidget**)((int)c + 40));
         }
         else if (v == 3) {
-            flag = fgk(*(QWidget**)((int)c + 36));
+            flag = IsChecked(*(QWidget**)((int)c + 36));
         }
         else if (v == 4) {
-            flag = fgk(*(QWidget**)((int)c + 44));
+            flag = IsChecked(*(QWidget**)((int)c + 44));
         }
         else if (v == 5) {
-            flag = fgk(*(QWidget**)((int)c + 48));
+            flag = IsChecked(*(QWidget**)((int)c + 48));
         }
         else if (v == 6) {
-            flag = fgk(*(QWidget**)((int)c + 52));
+            flag = IsChecked(*(QWidget**)((int)c + 52));
         }
         else if (v == 7) {
-            flag = fgk(*(QWidget**)((int)c + 56));
+            flag = IsChecked(*(QWidget**)((int)c + 56));
         }
         else if (v == 8) {
-            flag = fgk(*(QWidget**)((int)c + 60));
+            flag = IsChecked(*(QWidget**)((int)c + 60));
         }
         else if (v == 9) {
-            flag = fgk(*(QWidget**)((int)c + 64));
+            flag = IsChecked(*(QWidget**)((int)c + 64));
         }
         // The value at offset 68 picks the base, 92, 100 or 108, and offset72 adds 4 bytes per
         // step. For offset72=1 and a stored 0, the pointer at 96 is used; when the stored value is

@@ -31,7 +31,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static grabber.StarsTisch* dyz(grabber.StarsTisch* t, grabber.StarsTisch* other)
     {
-        ety((QString*)(int)t, (QString*)(int)other);
+        CopyString((QString*)(int)t, (QString*)(int)other);
         memmove_s((void*)((int)t + 4), 28u, (void*)((int)other + 4), 28u);
         return t;
     }
@@ -41,7 +41,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void dyy(grabber.StarsTisch* t)
     {
-        etz((QString*)(int)t);
+        DestroyString((QString*)(int)t);
     }
 
     /// <summary>

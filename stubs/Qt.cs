@@ -180,7 +180,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QBasicAtomicInt::deref: decrements the count and reports whether it is still not 0.
     /// </summary>
-    internal static bool etx(QBasicAtomicInt* a)
+    internal static bool Deref(QBasicAtomicInt* a)
     {
         return --*(int*)((int)a) != 0;
     }
@@ -188,7 +188,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QBasicAtomicInt::operator==: whether the count equals v.
     /// </summary>
-    internal static bool etv(QBasicAtomicInt* a, int v)
+    internal static bool AtomicEquals(QBasicAtomicInt* a, int v)
     {
         return *(int*)((int)a) == v;
     }
@@ -196,7 +196,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Whether the block's ref differs from v; with 1, whether another holder shares it.
     /// </summary>
-    internal static bool evj(QListData.Data* d, int v)
+    internal static bool RefNotEquals(QListData.Data* d, int v)
     {
         return *(int*)((int)d) != v;
     }
@@ -204,7 +204,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QListData::begin: the address of the first used slot.
     /// </summary>
-    internal static void** eua(QListData* c)
+    internal static void** ListBegin(QListData* c)
     {
         int d = *(int*)((int)c);
         return (void**)(d + 20 + 4 * *(int*)(d + 8));
@@ -213,7 +213,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QListData::end: the address just past the last used slot.
     /// </summary>
-    internal static void** eub(QListData* c)
+    internal static void** ListEnd(QListData* c)
     {
         int d = *(int*)((int)c);
         return (void**)(d + 20 + 4 * *(int*)(d + 12));
@@ -223,7 +223,7 @@ internal unsafe partial class Module1
     /// QListData::detach2: the handle gets a fresh copy of its block (header and slots) with ref 1,
     /// and the old block, its ref untouched, is returned.
     /// </summary>
-    internal static QListData.Data* eug(QListData* c)
+    internal static QListData.Data* ListDetach(QListData* c)
     {
         int old = *(int*)((int)c);
         int alloc = *(int*)(old + 4);
@@ -238,7 +238,7 @@ internal unsafe partial class Module1
     /// QListData::append: grows a full block (which the handle must hold alone) and returns the
     /// address of the new last slot.
     /// </summary>
-    internal static void** eww(QListData* c)
+    internal static void** ListAppend(QListData* c)
     {
         int d = *(int*)((int)c);
         int alloc = *(int*)(d + 4);
@@ -257,7 +257,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QListData::size.
     /// </summary>
-    internal static int evm(QListData* c)
+    internal static int ListSize(QListData* c)
     {
         int d = *(int*)((int)c);
         return *(int*)(d + 12) - *(int*)(d + 8);
@@ -266,7 +266,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QListData::at: the address of slot i.
     /// </summary>
-    internal static void** evn(QListData* c, int i)
+    internal static void** ListAt(QListData* c, int i)
     {
         int d = *(int*)((int)c);
         return (void**)(d + 20 + 4 * (*(int*)(d + 8) + i));
@@ -275,11 +275,11 @@ internal unsafe partial class Module1
     /// <summary>
     /// QListData::remove: drops slot i and moves the later slots down by one.
     /// </summary>
-    internal static void ffk(QListData* c, int i)
+    internal static void ListRemove(QListData* c, int i)
     {
         int d = *(int*)((int)c);
-        int slot = (int)evn(c, i);
-        int end = (int)eub(c);
+        int slot = (int)ListAt(c, i);
+        int end = (int)ListEnd(c);
         memmove_s((void*)slot, (uint)(end - slot), (void*)(slot + 4), (uint)(end - slot - 4));
         *(int*)(d + 12) -= 1;
     }
@@ -288,18 +288,18 @@ internal unsafe partial class Module1
     /// QListData::erase: removes the element whose slot lies at pos and returns the address of the
     /// slot now at that place.
     /// </summary>
-    internal static int ffi(QListData* c, int pos)
+    internal static int ListErase(QListData* c, int pos)
     {
-        ffk(c, (pos - (int)eua(c)) / 4);
+        ListRemove(c, (pos - (int)ListBegin(c)) / 4);
         return pos;
     }
 
     /// <summary>
     /// QList::detach: gives the handle its own block when another holder shares it.
     /// </summary>
-    internal static void edw(IntHandle* c)
+    internal static void DetachIfShared(IntHandle* c)
     {
-        if (evj(*(QListData.Data**)((int)c), 1)) {
+        if (RefNotEquals(*(QListData.Data**)((int)c), 1)) {
             DetachListHandle(c);
         }
     }
@@ -308,7 +308,7 @@ internal unsafe partial class Module1
     /// QList::node_copy: each slot in [from, to) gets a new heap copy of the element that the slot
     /// at the same place from src points to.
     /// </summary>
-    internal static void ehf(NodeListHandle* c, NodeListHandle.Node* from, NodeListHandle.Node* to, NodeListHandle.Node* src)
+    internal static void NodeCopy(NodeListHandle* c, NodeListHandle.Node* from, NodeListHandle.Node* to, NodeListHandle.Node* src)
     {
         for (int slot = (int)from, source = (int)src; slot != (int)to; slot += 4, source += 4) {
             void* element = (void*)*(int*)source;
@@ -322,7 +322,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QMap::findNode: the node whose key equals key, else the map's header.
     /// </summary>
-    internal static QMapData.Node* egp(StringMapHandle* map, QString* key)
+    internal static QMapData.Node* FindNode(StringMapHandle* map, QString* key)
     {
         int d = *(int*)((int)map);
         string text = ((QString*)(int)key)->ToString();
@@ -337,7 +337,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QMapData::node_create: a node behind payload bytes, linked after update[0] on level 0.
     /// </summary>
-    internal static QMapData.Node* ffn(QMapData* d, QMapData.Node** update, uint payload)
+    internal static QMapData.Node* NodeCreate(QMapData* d, QMapData.Node** update, uint payload)
     {
         int node = (int)@new(payload + 16u) + (int)payload;
         int before = *(int*)((int)update);
@@ -351,7 +351,7 @@ internal unsafe partial class Module1
     /// QMapData::continueFreeData: frees every node's block (payload bytes in front of the node)
     /// and then the header.
     /// </summary>
-    internal static void ffm(QMapData* d, uint payload)
+    internal static void FreeMapData(QMapData* d, uint payload)
     {
         int node = *(int*)((int)d + 8);
         while (node != (int)d) {
@@ -365,7 +365,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QString's copy constructor: s shares other's data, whose ref goes up by one.
     /// </summary>
-    internal static void ety(QString* s, QString* other)
+    internal static void CopyString(QString* s, QString* other)
     {
         int data = *(int*)((int)other);
         *(int*)((int)s) = data;
@@ -375,7 +375,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QString's destructor: drops one ref and frees the data with the last.
     /// </summary>
-    internal static void etz(QString* s)
+    internal static void DestroyString(QString* s)
     {
         int data = *(int*)((int)s);
         if (--*(int*)data == 0) {
@@ -386,7 +386,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QAbstractButton::isChecked.
     /// </summary>
-    internal static bool fgk(QWidget* box)
+    internal static bool IsChecked(QWidget* box)
     {
         return *(int*)((int)box) != 0;
     }
@@ -394,7 +394,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// QEvent::ignore: clears the accepted flag, so the event goes on to the parent widget.
     /// </summary>
-    internal static void fgq(QEvent* e)
+    internal static void IgnoreEvent(QEvent* e)
     {
         *(int*)((int)e) = 0;
     }

@@ -36,16 +36,16 @@ public unsafe class Module1Tests
             s[k] = QString.FromText(texts[k]);
             s[k + 1] = QString.FromText(texts[k + 1]);
             QMapData.Node* node = Module1.InsertStringPair(map, d, update, s + k, s + k + 1);
-            Module1.etz(s + k);
-            Module1.etz(s + k + 1);
+            Module1.DestroyString(s + k);
+            Module1.DestroyString(s + k + 1);
             Assert.Equal(texts[k + 1], ((QString*)((int)node - 4))->ToString());
         }
         s[6] = QString.FromText("beta");
         s[7] = QString.FromText("delta");
         Assert.True(Module1.ContainsKey(map, s + 6));
         Assert.False(Module1.ContainsKey(map, s + 7));
-        Module1.etz(s + 6);
-        Module1.etz(s + 7);
+        Module1.DestroyString(s + 6);
+        Module1.DestroyString(s + 7);
 
         Module1.ClearStringMap(map, d);
         Assert.Equal(before, Module1.LiveBlocks);
@@ -66,7 +66,7 @@ public unsafe class Module1Tests
             *key = QString.FromText("key" + k);
             *value = 100 + k;
             QMapData.Node* node = Module1.InsertKeyIntPair(map, d, update, key, value);
-            Module1.etz(key);
+            Module1.DestroyString(key);
             Assert.Equal("key" + k, ((QString*)((int)node - 8))->ToString());
             Assert.Equal(100 + k, Int(node, -4));
         }
@@ -100,16 +100,16 @@ public unsafe class Module1Tests
         Module1.AppendStarEntry(b, deneb);
         Module1.dyy(deneb);
         Module1.delete(deneb);
-        Assert.Equal(2, Module1.evm((QListData*)a));
-        Assert.Equal(3, Module1.evm((QListData*)b));
+        Assert.Equal(2, Module1.ListSize((QListData*)a));
+        Assert.Equal(3, Module1.ListSize((QListData*)b));
         for (int i = 0; i < 2; i++) {
-            int mine = *(int*)Module1.evn((QListData*)a, i);
-            int theirs = *(int*)Module1.evn((QListData*)b, i);
+            int mine = *(int*)Module1.ListAt((QListData*)a, i);
+            int theirs = *(int*)Module1.ListAt((QListData*)b, i);
             Assert.NotEqual(mine, theirs);
             Assert.Equal(((QString*)mine)->ToString(), ((QString*)theirs)->ToString());
             Assert.Equal(Int((void*)mine, 4), Int((void*)theirs, 4));
         }
-        Assert.Equal("Deneb", ((QString*)*(int*)Module1.evn((QListData*)b, 2))->ToString());
+        Assert.Equal("Deneb", ((QString*)*(int*)Module1.ListAt((QListData*)b, 2))->ToString());
 
         Module1.ReleaseStorage(a);
         Module1.ReleaseStorage(b);
@@ -124,11 +124,11 @@ public unsafe class Module1Tests
         int before = Module1.LiveBlocks;
         IntHandle* h = List<IntHandle>();
         for (int v = 10; v <= 50; v += 10) {
-            *(int*)Module1.eww((QListData*)h) = v;
+            *(int*)Module1.ListAppend((QListData*)h) = v;
         }
         Module1.RemoveListItemAt(h, -1);
         Module1.RemoveListItemAt(h, 5);
-        Assert.Equal(5, Module1.evm((QListData*)h));
+        Assert.Equal(5, Module1.ListSize((QListData*)h));
 
         IntHandle* other = Share(h);
         Module1.RemoveListItemAt(h, 1);
@@ -137,7 +137,7 @@ public unsafe class Module1Tests
 
         IntHandle.iterator* pos = New<IntHandle.iterator>(4);
         IntHandle.iterator* next = New<IntHandle.iterator>(4);
-        pos->i = (int)Module1.evn((QListData*)h, 1);
+        pos->i = (int)Module1.ListAt((QListData*)h, 1);
         Assert.True(Module1.GetIteratorAt(h, next, pos) == next);
         Assert.Equal(new[] { 10, 40, 50 }, Items(h));
         Assert.Equal(40, *(int*)next->i);
@@ -156,9 +156,9 @@ public unsafe class Module1Tests
 
     static int[] Items(IntHandle* h)
     {
-        int[] items = new int[Module1.evm((QListData*)h)];
+        int[] items = new int[Module1.ListSize((QListData*)h)];
         for (int i = 0; i < items.Length; i++) {
-            items[i] = *(int*)Module1.evn((QListData*)h, i);
+            items[i] = *(int*)Module1.ListAt((QListData*)h, i);
         }
         return items;
     }
@@ -189,13 +189,13 @@ public unsafe class Module1Tests
         };
         foreach (Action<IntPtr> detach in detaches) {
             ListOwnerHandle* h = List<ListOwnerHandle>();
-            *(int*)Module1.eww((QListData*)h) = 7;
+            *(int*)Module1.ListAppend((QListData*)h) = 7;
             ListOwnerHandle* other = Share(h);
             int shared = Module1.LiveBlocks;
             detach((IntPtr)h);
             Assert.Equal(shared + 1, Module1.LiveBlocks);
             Assert.NotEqual(*(int*)h, *(int*)other);
-            Assert.Equal(7, *(int*)Module1.evn((QListData*)h, 0));
+            Assert.Equal(7, *(int*)Module1.ListAt((QListData*)h, 0));
             Assert.Equal(1, **(int**)other);
         }
 
@@ -215,14 +215,14 @@ public unsafe class Module1Tests
             int* element = New<int>(8);
             element[0] = v;
             element[1] = -v;
-            *(int**)Module1.eww((QListData*)h) = element;
+            *(int**)Module1.ListAppend((QListData*)h) = element;
         }
         NodeListHandle* other = Share(h);
 
         Module1.ClearNodeList(h);
         for (int i = 0; i < 3; i++) {
-            int* mine = (int*)*(int*)Module1.evn((QListData*)h, i);
-            int* theirs = (int*)*(int*)Module1.evn((QListData*)other, i);
+            int* mine = (int*)*(int*)Module1.ListAt((QListData*)h, i);
+            int* theirs = (int*)*(int*)Module1.ListAt((QListData*)other, i);
             Assert.True(mine != theirs);
             Assert.Equal(i + 1, mine[0]);
             Assert.Equal(-(i + 1), mine[1]);
@@ -230,7 +230,7 @@ public unsafe class Module1Tests
 
         foreach (NodeListHandle* holder in new[] { (IntPtr)h, (IntPtr)other }) {
             QListData.Data* d = *(QListData.Data**)holder;
-            if (!Module1.etx((QBasicAtomicInt*)d)) {
+            if (!Module1.Deref((QBasicAtomicInt*)d)) {
                 Module1.FreeNodeList(holder, d);
             }
         }

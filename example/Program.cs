@@ -46,7 +46,7 @@ internal static unsafe class Program
         foreach (string name in new[] { "Sirius", "Vega" }) {
             *(QString*)record = QString.FromText(name);
             Module1.AppendStarEntry(a, record);
-            Module1.dyy(record);
+            Module1.DestroyStarsTisch(record);
         }
         StarListHandle* b = Share(a);
         *(QString*)record = QString.FromText("Deneb");
@@ -164,8 +164,8 @@ internal static unsafe class Program
         for (int offset = 92; offset <= 112; offset += 4) {
             *(int*)((int)m + offset) = (int)New<CStat>(48);
         }
-        Module1.ehu(*(CStat**)((int)m + 104), true);
-        Module1.eid(*(CStat**)((int)m + 104), true);
+        Module1.SetOption0(*(CStat**)((int)m + 104), true);
+        Module1.SetOption9(*(CStat**)((int)m + 104), true);
         Action<string> show = when => {
             int[] panels = Enumerable.Range(0, 6).Select(k => *(int*)((int)m + 92 + 4 * k)).ToArray();
             int shown = Array.FindIndex(panels, p => *(int*)p == 0);

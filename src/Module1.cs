@@ -67,14 +67,14 @@ internal unsafe partial class Module1
             ClearStarList(c);
         }
         StarListHandle.Node* node = (StarListHandle.Node*)ListAppend((QListData*)c);
-        // Each entry is a separate 32-byte heap object built by dyz from the caller's record. The
+        // Each entry is a separate 32-byte heap object built by CopyStarsTisch from the caller's record. The
         // list stores only the pointer.
         grabber.StarsTisch* copy = (grabber.StarsTisch*)@new(32u);
         grabber.StarsTisch* entry;
         try {
             // A failed allocation stores a null pointer in the slot rather than throwing here.
             // FreeStarList skips null entries later.
-            entry = (copy == (grabber.StarsTisch*)null) ? (grabber.StarsTisch*)null : dyz(copy, t);
+            entry = (copy == (grabber.StarsTisch*)null) ? (grabber.StarsTisch*)null : CopyStarsTisch(copy, t);
         }
         catch {
             delete((void*)copy);
@@ -350,7 +350,7 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Walks the same begin and end slots as FreeNodeList, from the end backward. Each non-null
-    /// entry goes through dyy before its memory is deleted, and null slots are skipped.
+    /// entry goes through DestroyStarsTisch before its memory is deleted, and null slots are skipped.
     /// </summary>
     internal static void FreeStarList(StarListHandle* c, QListData.Data* d)
     {
@@ -361,7 +361,7 @@ internal unsafe partial class Module1
                 n = (StarListHandle.Node*)((int)n - 4);
                 grabber.StarsTisch* entry = *(grabber.StarsTisch**)n;
                 if (entry != (grabber.StarsTisch*)null) {
-                    dyy(entry);
+                    DestroyStarsTisch(entry);
                     delete((void*)entry);
                 }
             }
@@ -428,7 +428,7 @@ internal unsafe partial class Module1
             grabber.StarsTisch* entry;
             try {
                 if (t != (grabber.StarsTisch*)null) {
-                    entry = dyz(t, *(grabber.StarsTisch**)src);
+                    entry = CopyStarsTisch(t, *(grabber.StarsTisch**)src);
                     src = (StarListHandle.Node*)((int)src + 4);
                 }
                 else {
@@ -534,45 +534,45 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Stores the slot i at offset 68, where ApplyFlag and eio read it as 0, 1 or 2, and shows its
+    /// Stores the slot i at offset 68, where ApplyFlag and LoadOptionBoxes read it as 0, 1 or 2, and shows its
     /// panel.
     /// </summary>
     internal static void SetActiveSlot(SlotManager* c, int i)
     {
         *(int*)((int)c + 68) = i;
-        // For i from 0 to 2, all six pointers at offsets 92 to 112 are first passed to eyj with
+        // For i from 0 to 2, all six pointers at offsets 92 to 112 are first passed to SetHidden with
         // true, then one is passed with false. For i=0 that one lies at 92+4*offset72, for i=1 at
         // 100+4*offset72, and for i=2 at 108+4*offset72; with offset72=1 and i=0 it is the pointer
         // at 96.
         if (i == 0) {
-            eyj(*(CStat**)((int)c + 92), true);
-            eyj(*(CStat**)((int)c + 108), true);
-            eyj(*(CStat**)((int)c + 100), true);
-            eyj(*(CStat**)((int)c + 96), true);
-            eyj(*(CStat**)((int)c + 112), true);
-            eyj(*(CStat**)((int)c + 104), true);
-            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), false);
+            SetHidden(*(CStat**)((int)c + 92), true);
+            SetHidden(*(CStat**)((int)c + 108), true);
+            SetHidden(*(CStat**)((int)c + 100), true);
+            SetHidden(*(CStat**)((int)c + 96), true);
+            SetHidden(*(CStat**)((int)c + 112), true);
+            SetHidden(*(CStat**)((int)c + 104), true);
+            SetHidden(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), false);
         }
         else if (i == 1) {
-            eyj(*(CStat**)((int)c + 92), true);
-            eyj(*(CStat**)((int)c + 108), true);
-            eyj(*(CStat**)((int)c + 100), true);
-            eyj(*(CStat**)((int)c + 96), true);
-            eyj(*(CStat**)((int)c + 112), true);
-            eyj(*(CStat**)((int)c + 104), true);
-            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), false);
+            SetHidden(*(CStat**)((int)c + 92), true);
+            SetHidden(*(CStat**)((int)c + 108), true);
+            SetHidden(*(CStat**)((int)c + 100), true);
+            SetHidden(*(CStat**)((int)c + 96), true);
+            SetHidden(*(CStat**)((int)c + 112), true);
+            SetHidden(*(CStat**)((int)c + 104), true);
+            SetHidden(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), false);
         }
         else if (i == 2) {
-            eyj(*(CStat**)((int)c + 92), true);
-            eyj(*(CStat**)((int)c + 108), true);
-            eyj(*(CStat**)((int)c + 100), true);
-            eyj(*(CStat**)((int)c + 96), true);
-            eyj(*(CStat**)((int)c + 112), true);
-            eyj(*(CStat**)((int)c + 104), true);
-            eyj(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), false);
+            SetHidden(*(CStat**)((int)c + 92), true);
+            SetHidden(*(CStat**)((int)c + 108), true);
+            SetHidden(*(CStat**)((int)c + 100), true);
+            SetHidden(*(CStat**)((int)c + 96), true);
+            SetHidden(*(CStat**)((int)c + 112), true);
+            SetHidden(*(CStat**)((int)c + 104), true);
+            SetHidden(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), false);
         }
-        // eio runs for every i, including values outside 0 to 2 that only update offset 68.
-        eio(c);
+        // LoadOptionBoxes runs for every i, including values outside 0 to 2 that only update offset 68.
+        LoadOptionBoxes(c);
     }
 
     /// <summary>
@@ -595,188 +595,188 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Reads IsChecked from the widget at offset 32 and passes it to ehv on one pointer: 92+4*offset72
+    /// Reads IsChecked from the widget at offset 32 and passes it to SetOption1 on one pointer: 92+4*offset72
     /// when offset 68 holds 0, 100+4*offset72 when it holds 1, or 108+4*offset72 when it holds 2.
-    /// fhb then runs on that pointer; any other value does nothing.
+    /// RefreshPanel then runs on that pointer; any other value does nothing.
     /// </summary>
     internal static void ApplyFlagOne(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 32));
         if (*(int*)((int)c + 68) == 0) {
-            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Same selection as ApplyFlagOne, but reads the widget at offset 40 and uses ehw. This matches
+    /// Same selection as ApplyFlagOne, but reads the widget at offset 40 and uses SetOption2. This matches
     /// ApplyFlag with 2.
     /// </summary>
     internal static void ApplyFlagTwo(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 40));
         if (*(int*)((int)c + 68) == 0) {
-            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 36, not 40, and applies it with ehx to the selected pointer. This
+    /// Reads the widget at offset 36, not 40, and applies it with SetOption3 to the selected pointer. This
     /// matches ApplyFlag with 3.
     /// </summary>
     internal static void ApplyFlagThree(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 36));
         if (*(int*)((int)c + 68) == 0) {
-            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 44 and applies it with ehy, then calls fhb on the same pointer.
+    /// Reads the widget at offset 44 and applies it with SetOption4, then calls RefreshPanel on the same pointer.
     /// </summary>
     internal static void ApplyFlagFour(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 44));
         if (*(int*)((int)c + 68) == 0) {
-            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 48 and applies it with ehz to the pointer chosen by offsets 68
+    /// Reads the widget at offset 48 and applies it with SetOption5 to the pointer chosen by offsets 68
     /// and 72.
     /// </summary>
     internal static void ApplyFlagFive(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 48));
         if (*(int*)((int)c + 68) == 0) {
-            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 52 and applies it with eia. Nothing changes unless offset 68
+    /// Reads the widget at offset 52 and applies it with SetOption6. Nothing changes unless offset 68
     /// holds 0, 1 or 2.
     /// </summary>
     internal static void ApplyFlagSix(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 52));
         if (*(int*)((int)c + 68) == 0) {
-            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 56 and applies it with eib, followed by fhb on the same pointer.
+    /// Reads the widget at offset 56 and applies it with SetOption7, followed by RefreshPanel on the same pointer.
     /// </summary>
     internal static void ApplyFlagSeven(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 56));
         if (*(int*)((int)c + 68) == 0) {
-            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 60 and applies it with eic to the selected pointer.
+    /// Reads the widget at offset 60 and applies it with SetOption8 to the selected pointer.
     /// </summary>
     internal static void ApplyFlagEight(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 60));
         if (*(int*)((int)c + 68) == 0) {
-            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
     /// <summary>
-    /// Reads the widget at offset 64 and applies it with eid. This is the same as ApplyFlag with 9.
+    /// Reads the widget at offset 64 and applies it with SetOption9. This is the same as ApplyFlag with 9.
     /// </summary>
     internal static void ApplyFlagNine(SlotManager* c)
     {
         bool flag = IsChecked(*(QWidget**)((int)c + 64));
         if (*(int*)((int)c + 68) == 0) {
-            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
-            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         if (*(int*)((int)c + 68) == 2) {
-            eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 
@@ -820,106 +820,106 @@ internal unsafe partial class Module1
         // outside 0 to 2, nothing happens at all.
         if (*(int*)((int)c + 68) == 0) {
             if (v == 0) {
-                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption0(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 1) {
-                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 2) {
-                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 3) {
-                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 4) {
-                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 5) {
-                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 6) {
-                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 7) {
-                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 8) {
-                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
             else if (v == 9) {
-                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
+                SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92), flag);
             }
-            // fhb runs after the setter even when v is outside 0 to 9 and no setter was called, so
+            // RefreshPanel runs after the setter even when v is outside 0 to 9 and no setter was called, so
             // an unknown option still triggers this call on the selected pointer.
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 92));
         }
         if (*(int*)((int)c + 68) == 1) {
             if (v == 0) {
-                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption0(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 1) {
-                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 2) {
-                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 3) {
-                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 4) {
-                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 5) {
-                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 6) {
-                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 7) {
-                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 8) {
-                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
             else if (v == 9) {
-                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
+                SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100), flag);
             }
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 100));
         }
         // For a stored 2 the base is 108. With offset72=1, options are applied to the pointer at
         // 112, the last of the six at offsets 92 to 112.
         if (*(int*)((int)c + 68) == 2) {
             if (v == 0) {
-                ehu(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption0(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 1) {
-                ehv(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption1(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 2) {
-                ehw(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption2(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 3) {
-                ehx(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption3(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 4) {
-                ehy(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption4(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 5) {
-                ehz(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption5(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 6) {
-                eia(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption6(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 7) {
-                eib(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption7(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 8) {
-                eic(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption8(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
             else if (v == 9) {
-                eid(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
+                SetOption9(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108), flag);
             }
-            fhb(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
+            RefreshPanel(*(CStat**)(4 * *(int*)((int)c + 72) + (int)c + 108));
         }
     }
 }

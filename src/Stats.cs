@@ -29,7 +29,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// StarsTisch's copy constructor: t shares other's name and copies its seven ints. Returns t.
     /// </summary>
-    internal static grabber.StarsTisch* dyz(grabber.StarsTisch* t, grabber.StarsTisch* other)
+    internal static grabber.StarsTisch* CopyStarsTisch(grabber.StarsTisch* t, grabber.StarsTisch* other)
     {
         CopyString((QString*)(int)t, (QString*)(int)other);
         memmove_s((void*)((int)t + 4), 28u, (void*)((int)other + 4), 28u);
@@ -39,7 +39,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// StarsTisch's destructor: releases the name.
     /// </summary>
-    internal static void dyy(grabber.StarsTisch* t)
+    internal static void DestroyStarsTisch(grabber.StarsTisch* t)
     {
         DestroyString((QString*)(int)t);
     }
@@ -47,7 +47,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 0 of the panel.
     /// </summary>
-    internal static void ehu(CStat* s, bool on)
+    internal static void SetOption0(CStat* s, bool on)
     {
         *(int*)((int)s + 4) = on ? 1 : 0;
     }
@@ -55,7 +55,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 1 of the panel.
     /// </summary>
-    internal static void ehv(CStat* s, bool on)
+    internal static void SetOption1(CStat* s, bool on)
     {
         *(int*)((int)s + 8) = on ? 1 : 0;
     }
@@ -63,7 +63,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 2 of the panel.
     /// </summary>
-    internal static void ehw(CStat* s, bool on)
+    internal static void SetOption2(CStat* s, bool on)
     {
         *(int*)((int)s + 12) = on ? 1 : 0;
     }
@@ -71,7 +71,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 3 of the panel.
     /// </summary>
-    internal static void ehx(CStat* s, bool on)
+    internal static void SetOption3(CStat* s, bool on)
     {
         *(int*)((int)s + 16) = on ? 1 : 0;
     }
@@ -79,7 +79,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 4 of the panel.
     /// </summary>
-    internal static void ehy(CStat* s, bool on)
+    internal static void SetOption4(CStat* s, bool on)
     {
         *(int*)((int)s + 20) = on ? 1 : 0;
     }
@@ -87,7 +87,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 5 of the panel.
     /// </summary>
-    internal static void ehz(CStat* s, bool on)
+    internal static void SetOption5(CStat* s, bool on)
     {
         *(int*)((int)s + 24) = on ? 1 : 0;
     }
@@ -95,7 +95,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 6 of the panel.
     /// </summary>
-    internal static void eia(CStat* s, bool on)
+    internal static void SetOption6(CStat* s, bool on)
     {
         *(int*)((int)s + 28) = on ? 1 : 0;
     }
@@ -103,7 +103,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 7 of the panel.
     /// </summary>
-    internal static void eib(CStat* s, bool on)
+    internal static void SetOption7(CStat* s, bool on)
     {
         *(int*)((int)s + 32) = on ? 1 : 0;
     }
@@ -111,7 +111,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 8 of the panel.
     /// </summary>
-    internal static void eic(CStat* s, bool on)
+    internal static void SetOption8(CStat* s, bool on)
     {
         *(int*)((int)s + 36) = on ? 1 : 0;
     }
@@ -119,7 +119,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Sets option 9 of the panel.
     /// </summary>
-    internal static void eid(CStat* s, bool on)
+    internal static void SetOption9(CStat* s, bool on)
     {
         *(int*)((int)s + 40) = on ? 1 : 0;
     }
@@ -127,7 +127,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Refreshes the panel after an option change; the repaint itself is Qt's, so it is counted.
     /// </summary>
-    internal static void fhb(CStat* s)
+    internal static void RefreshPanel(CStat* s)
     {
         *(int*)((int)s + 44) += 1;
     }
@@ -135,7 +135,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Hides or shows the panel.
     /// </summary>
-    internal static void eyj(CStat* s, bool hidden)
+    internal static void SetHidden(CStat* s, bool hidden)
     {
         *(int*)((int)s) = hidden ? 1 : 0;
     }
@@ -144,7 +144,7 @@ internal unsafe partial class Module1
     /// Loads the shown panel's ten options into the ten option boxes, in ApplyFlag's box order.
     /// A slot at +68 outside 0 to 2 selects no panel and leaves the boxes alone.
     /// </summary>
-    internal static void eio(SlotManager* c)
+    internal static void LoadOptionBoxes(SlotManager* c)
     {
         int slot = *(int*)((int)c + 68);
         if (slot < 0 || slot > 2) {

@@ -84,8 +84,8 @@ public unsafe class Module1Tests
         StarListHandle* a = List<StarListHandle>();
         Module1.AppendStarEntry(a, sirius);
         Module1.AppendStarEntry(a, vega);
-        Module1.dyy(sirius);
-        Module1.dyy(vega);
+        Module1.DestroyStarsTisch(sirius);
+        Module1.DestroyStarsTisch(vega);
         Module1.delete(sirius);
         Module1.delete(vega);
 
@@ -98,7 +98,7 @@ public unsafe class Module1Tests
         b = Share(a);
         grabber.StarsTisch* deneb = Table("Deneb", 1);
         Module1.AppendStarEntry(b, deneb);
-        Module1.dyy(deneb);
+        Module1.DestroyStarsTisch(deneb);
         Module1.delete(deneb);
         Assert.Equal(2, Module1.ListSize((QListData*)a));
         Assert.Equal(3, Module1.ListSize((QListData*)b));
@@ -331,7 +331,7 @@ public unsafe class Module1Tests
     public void ActiveSlotShowsItsPanelAndTheBoxesApplyToIt()
     {
         SlotManager* m = Dialog();
-        Module1.ehx((CStat*)Int(m, 104), true);
+        Module1.SetOption3((CStat*)Int(m, 104), true);
 
         Module1.SetActiveSlot(m, 1);
         Module1.SetSlotOffset(m, 1);
@@ -373,7 +373,7 @@ public unsafe class Module1Tests
         };
         int[] boxes = { 28, 32, 40, 36, 44, 48, 52, 56, 60, 64 };
         // Only box v is checked when option v is applied: the handlers to panel 108 of slot 2,
-        // then ApplyFlag to panel 92 of slot 0, whose options (none on) eio loads into the boxes.
+        // then ApplyFlag to panel 92 of slot 0, whose options (none on) LoadOptionBoxes loads into the boxes.
         for (int pass = 0; pass < 2; pass++) {
             int panel = Int(m, 108 - 16 * pass);
             for (int v = 0; v < 10; v++) {

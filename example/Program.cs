@@ -83,7 +83,7 @@ internal static unsafe class Program
             ("FreeBufferHandle", h => Module1.FreeBufferHandle((BufferHandle*)h)),
             ("FreeTableHandle", h => Module1.FreeTableHandle((TableHandle*)h)),
             ("FreeSequenceHandle", h => Module1.FreeSequenceHandle((SequenceHandle*)h)),
-            ("DetachSequenceOwner", h => Module1.DetachSequenceOwner((ListOwnerHandle*)h)),
+            ("DetachOwnerList", h => Module1.DetachOwnerList((ListOwnerHandle*)h)),
             ("DetachBufferHandle", h => Module1.DetachBufferHandle((BufferHandle*)h)),
             ("DetachContainerHandle", h => Module1.DetachContainerHandle((ContainerHandle*)h)),
         };
@@ -182,8 +182,8 @@ internal static unsafe class Program
         show("box +40 checked, ApplyFlagTwo");
         *(int*)*(int*)((int)m + 28) = 0;
         *(int*)*(int*)((int)m + 64) = 0;
-        Module1.RefreshSlotZero(m);
+        Module1.ApplyFlagZero(m);
         Module1.ApplyFlag(m, 9);
-        show("boxes +28 and +64 unchecked, RefreshSlotZero, ApplyFlag(9)");
+        show("boxes +28 and +64 unchecked, ApplyFlagZero, ApplyFlag(9)");
     }
 }

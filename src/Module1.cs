@@ -392,7 +392,7 @@ internal unsafe partial class Module1
     /// Creates a new GCHandle for the object referenced by _Val's handle and writes it into _Ptr.
     /// The two slots then hold separate handles that must each be freed on their own.
     /// </summary>
-    internal static void AllocateHandle(std.OpaqueRecordA* c, HandleSlot* _Ptr, HandleSlot* _Val)
+    internal static void AllocateHandle(std.HandleSlotAllocator* c, HandleSlot* _Ptr, HandleSlot* _Val)
     {
         void* place = _Ptr;
         try {
@@ -411,7 +411,7 @@ internal unsafe partial class Module1
     /// Frees the slot's GC handle and then zeroes the slot, so the freed handle value does not
     /// remain in it.
     /// </summary>
-    internal static void FreeHandle(std.OpaqueRecordA* c, HandleSlot* _Ptr)
+    internal static void FreeHandle(std.HandleSlotAllocator* c, HandleSlot* _Ptr)
     {
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Ptr);
         handle.Free();
@@ -449,7 +449,7 @@ internal unsafe partial class Module1
     /// Same sequence as DetachListHandle: ListBegin, ListDetach, ListEnd and ListBegin again, then a guarded qFree of the
     /// old block when Deref is false and AtomicEquals with 0 is true.
     /// </summary>
-    internal static void DetachSequenceOwner(ListOwnerHandle* c)
+    internal static void DetachOwnerList(ListOwnerHandle* c)
     {
         ListBegin((QListData*)c);
         QListData.Data* oldData = ListDetach((QListData*)c);
@@ -589,7 +589,7 @@ internal unsafe partial class Module1
     /// Applies option 0, read from the widget at offset 28, to the selected pointer, exactly as
     /// ApplyFlag with 0 does.
     /// </summary>
-    internal static void RefreshSlotZero(SlotManager* c)
+    internal static void ApplyFlagZero(SlotManager* c)
     {
         ApplyFlag(c, 0);
     }

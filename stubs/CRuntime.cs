@@ -126,7 +126,7 @@ namespace std
 {
     internal struct RangeCopyAllocator { }
 
-    internal struct OpaqueRecordA { }
+    internal struct HandleSlotAllocator { }
 
     internal struct forward_iterator_tag { }
 

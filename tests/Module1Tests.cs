@@ -183,7 +183,7 @@ public unsafe class Module1Tests
         }
 
         Action<IntPtr>[] detaches = {
-            h => Module1.DetachSequenceOwner((ListOwnerHandle*)h),
+            h => Module1.DetachOwnerList((ListOwnerHandle*)h),
             h => Module1.DetachBufferHandle((BufferHandle*)h),
             h => Module1.DetachContainerHandle((ContainerHandle*)h),
         };
@@ -360,7 +360,7 @@ public unsafe class Module1Tests
         SlotManager* m = Dialog();
         Module1.SetActiveSlot(m, 2);
         Action<IntPtr>[] handlers = {
-            c => Module1.RefreshSlotZero((SlotManager*)c),
+            c => Module1.ApplyFlagZero((SlotManager*)c),
             c => Module1.ApplyFlagOne((SlotManager*)c),
             c => Module1.ApplyFlagTwo((SlotManager*)c),
             c => Module1.ApplyFlagThree((SlotManager*)c),

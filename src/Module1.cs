@@ -1,3 +1,6 @@
+using System;
+using System.Runtime.InteropServices;
+
 internal unsafe partial class Module1
 {
     /// <summary>
@@ -54,7 +57,7 @@ internal unsafe partial class Module1
     internal static void ReleaseStorage(StarListHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data)) {
             FreeStarList(c, *(QListData.Data**)c);
         }
     }
@@ -74,10 +77,10 @@ internal unsafe partial class Module1
         try {
             // A failed allocation stores a null pointer in the slot rather than throwing here.
             // FreeStarList skips null entries later.
-            entry = (copy == (grabber.StarsTisch*)null) ? (grabber.StarsTisch*)null : CopyStarsTisch(copy, t);
+            entry = copy == null ? null : CopyStarsTisch(copy, t);
         }
         catch {
-            delete((void*)copy);
+            delete(copy);
             throw;
         }
         *(grabber.StarsTisch**)node = entry;
@@ -90,7 +93,7 @@ internal unsafe partial class Module1
     internal static void FreeOwnerList(ListOwnerHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -102,7 +105,7 @@ internal unsafe partial class Module1
     internal static void FreeHandleList(IntHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -143,7 +146,7 @@ internal unsafe partial class Module1
         ListEnd((QListData*)c);
         ListBegin((QListData*)c);
         if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
-            qFree((void*)oldData);
+            qFree(oldData);
         }
     }
 
@@ -154,7 +157,7 @@ internal unsafe partial class Module1
     internal static void FreeBufferHandle(BufferHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -165,7 +168,7 @@ internal unsafe partial class Module1
     internal static void FreeTableHandle(TableHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }
@@ -182,7 +185,7 @@ internal unsafe partial class Module1
         // An empty range skips memmove_s entirely. memmove_s also copes with source and
         // destination overlapping.
         if (count > 0) {
-            memmove_s((void*)_Ptr, (uint)cb, (void*)_First, (uint)cb);
+            memmove_s(_Ptr, (uint)cb, _First, (uint)cb);
         }
         return (int*)((int)_Ptr + cb);
     }
@@ -198,7 +201,7 @@ internal unsafe partial class Module1
         int* _NewLast = (int*)((int)_Dest - cb);
 
         if (count > 0) {
-            memmove_s((void*)_NewLast, (uint)cb, (void*)_First, (uint)cb);
+            memmove_s(_NewLast, (uint)cb, _First, (uint)cb);
         }
         return _NewLast;
     }
@@ -215,7 +218,7 @@ internal unsafe partial class Module1
             ListEnd((QListData*)c);
             ListBegin((QListData*)c);
             if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
-                qFree((void*)oldData);
+                qFree(oldData);
             }
         }
     }
@@ -246,16 +249,14 @@ internal unsafe partial class Module1
         NodeListHandle.Node* b = (NodeListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 8) << 2));
         // Deletes the stored pointers from the last slot back to the first. For begin 2 and end 5,
         // it deletes the pointers at d+36, d+32 and d+28, in that order.
-        if (b != n) {
-            for (; n != (NodeListHandle.Node*)b; ) {
-                n = (NodeListHandle.Node*)((int)n - 4);
-                delete((void*)*(int*)n);
-            }
+        while (n != b) {
+            n = (NodeListHandle.Node*)((int)n - 4);
+            delete((void*)*(int*)n);
         }
         // The block itself is freed only when AtomicEquals with 0 returns true. The per-element deletes
         // above always run first.
         if (AtomicEquals((QBasicAtomicInt*)d, 0)) {
-            qFree((void*)d);
+            qFree(d);
         }
     }
 
@@ -266,7 +267,7 @@ internal unsafe partial class Module1
         ListEnd((QListData*)c);
         ListBegin((QListData*)c);
         if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
-            qFree((void*)oldData);
+            qFree(oldData);
         }
     }
 
@@ -280,27 +281,27 @@ internal unsafe partial class Module1
 
         StringPairNode* new_elem = (StringPairNode*)((int)node - 8);
         try {
-            if (new_elem != (StringPairNode*)null) {
+            if (new_elem != null) {
                 // CopyString copy-builds the key into raw memory. If that throws, the placement delete
                 // runs on the same address and the exception propagates.
                 CopyString((QString*)new_elem, key);
             }
         }
         catch {
-            delete((void*)(QString*)new_elem, (void*)new_elem);
+            delete(new_elem, new_elem);
             throw;
         }
 
         // The value is built only after the key succeeded. A throw here releases just the value's
         // address before rethrowing.
-        QString* v2 = (QString*)((int)new_elem + 4);
+        QString* valueSlot = (QString*)((int)new_elem + 4);
         try {
-            if (v2 != (QString*)null) {
-                CopyString(v2, value);
+            if (valueSlot != null) {
+                CopyString(valueSlot, value);
             }
         }
         catch {
-            delete((void*)v2, (void*)(QString*)((int)new_elem + 4));
+            delete(valueSlot, valueSlot);
             throw;
         }
 
@@ -317,18 +318,18 @@ internal unsafe partial class Module1
 
         KeyIntNode* new_elem = (KeyIntNode*)((int)node - 8);
         try {
-            if (new_elem != (KeyIntNode*)null) {
+            if (new_elem != null) {
                 CopyString((QString*)new_elem, key);
             }
         }
         catch {
-            delete((void*)(QString*)new_elem, (void*)new_elem);
+            delete(new_elem, new_elem);
             throw;
         }
 
-        int* v3 = (int*)((int)new_elem + 4);
-        if (v3 != (int*)null) {
-            *v3 = *value;
+        int* valueSlot = (int*)((int)new_elem + 4);
+        if (valueSlot != null) {
+            *valueSlot = *value;
         }
 
         return node;
@@ -356,20 +357,18 @@ internal unsafe partial class Module1
     {
         StarListHandle.Node* n = (StarListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 12) << 2));
         StarListHandle.Node* b = (StarListHandle.Node*)((int)d + 20 + (*(int*)((int)d + 8) << 2));
-        if (b != n) {
-            for (; n != (StarListHandle.Node*)b; ) {
-                n = (StarListHandle.Node*)((int)n - 4);
-                grabber.StarsTisch* entry = *(grabber.StarsTisch**)n;
-                if (entry != (grabber.StarsTisch*)null) {
-                    DestroyStarsTisch(entry);
-                    delete((void*)entry);
-                }
+        while (n != b) {
+            n = (StarListHandle.Node*)((int)n - 4);
+            grabber.StarsTisch* entry = *(grabber.StarsTisch**)n;
+            if (entry != null) {
+                DestroyStarsTisch(entry);
+                delete(entry);
             }
         }
         // The list block is freed with qFree only after all entries are handled, and only when AtomicEquals
         // with 0 returns true.
         if (AtomicEquals((QBasicAtomicInt*)d, 0)) {
-            qFree((void*)d);
+            qFree(d);
         }
     }
 
@@ -380,9 +379,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void FillHandleTargets(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Val)
     {
-        for (; _First != (HandleSlot*)_Last; ) {
-            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Val);
-            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_First);
+        while (_First != _Last) {
+            GCHandle source = (GCHandle)new IntPtr(*(int*)_Val);
+            GCHandle target = (GCHandle)new IntPtr(*(int*)_First);
             target.Target = source.Target;
             _First = (HandleSlot*)((int)_First + 4);
         }
@@ -394,15 +393,14 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void AllocateHandle(std.HandleSlotAllocator* c, HandleSlot* _Ptr, HandleSlot* _Val)
     {
-        void* place = _Ptr;
         try {
-            if (_Ptr != (HandleSlot*)null) {
-                System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Val);
-                *(int*)_Ptr = (int)(System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(source.Target);
+            if (_Ptr != null) {
+                GCHandle source = (GCHandle)new IntPtr(*(int*)_Val);
+                *(int*)_Ptr = (int)(IntPtr)GCHandle.Alloc(source.Target);
             }
         }
         catch {
-            delete((void*)_Ptr, place);
+            delete(_Ptr, _Ptr);
             throw;
         }
     }
@@ -413,7 +411,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void FreeHandle(std.HandleSlotAllocator* c, HandleSlot* _Ptr)
     {
-        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Ptr);
+        GCHandle handle = (GCHandle)new IntPtr(*(int*)_Ptr);
         handle.Free();
         *(int*)_Ptr = 0;
     }
@@ -423,20 +421,20 @@ internal unsafe partial class Module1
         // Destination slots run from 'from' to 'to' in 4-byte steps. src advances only after a
         // successful allocation and copy, so a null allocation stores null without consuming a
         // source entry.
-        for (; from != (StarListHandle.Node*)to; ) {
+        while (from != to) {
             grabber.StarsTisch* t = (grabber.StarsTisch*)@new(32u);
             grabber.StarsTisch* entry;
             try {
-                if (t != (grabber.StarsTisch*)null) {
+                if (t != null) {
                     entry = CopyStarsTisch(t, *(grabber.StarsTisch**)src);
                     src = (StarListHandle.Node*)((int)src + 4);
                 }
                 else {
-                    entry = (grabber.StarsTisch*)null;
+                    entry = null;
                 }
             }
             catch {
-                delete((void*)t);
+                delete(t);
                 throw;
             }
 
@@ -456,7 +454,7 @@ internal unsafe partial class Module1
         ListEnd((QListData*)c);
         ListBegin((QListData*)c);
         if (!Deref((QBasicAtomicInt*)oldData) && AtomicEquals((QBasicAtomicInt*)oldData, 0)) {
-            qFree((void*)oldData);
+            qFree(oldData);
         }
     }
 
@@ -467,9 +465,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static HandleSlot* CopyHandlesForward(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Dest, std.forward_iterator_tag iteratorTag, std._Nonscalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
     {
-        for (; _First != (HandleSlot*)_Last; ) {
-            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_First);
-            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Dest);
+        while (_First != _Last) {
+            GCHandle source = (GCHandle)new IntPtr(*(int*)_First);
+            GCHandle target = (GCHandle)new IntPtr(*(int*)_Dest);
             target.Target = source.Target;
             _Dest = (HandleSlot*)((int)_Dest + 4);
             _First = (HandleSlot*)((int)_First + 4);
@@ -484,11 +482,11 @@ internal unsafe partial class Module1
     /// </summary>
     internal static HandleSlot* CopyHandlesBackward(HandleSlot* _First, HandleSlot* _Last, HandleSlot* _Dest, std.forward_iterator_tag iteratorTag, std._Nonscalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
     {
-        while (_Last != (HandleSlot*)_First) {
+        while (_Last != _First) {
             _Last = (HandleSlot*)((int)_Last - 4);
             _Dest = (HandleSlot*)((int)_Dest - 4);
-            System.Runtime.InteropServices.GCHandle source = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Last);
-            System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)_Dest);
+            GCHandle source = (GCHandle)new IntPtr(*(int*)_Last);
+            GCHandle target = (GCHandle)new IntPtr(*(int*)_Dest);
             target.Target = source.Target;
         }
         return _Dest;
@@ -509,7 +507,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void ResetAndForwardMouseEvent(Layout* c, QMouseEvent* @event)
     {
-        *(CStat**)((int)c + 28) = (CStat*)null;
+        *(CStat**)((int)c + 28) = null;
         IgnoreEvent((QEvent*)@event);
     }
 
@@ -528,7 +526,7 @@ internal unsafe partial class Module1
     internal static void FreeSequenceHandle(SequenceHandle* c)
     {
         QListData.Data* data = *(QListData.Data**)c;
-        if (data != (QListData.Data*)null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
+        if (data != null && !Deref((QBasicAtomicInt*)data) && AtomicEquals((QBasicAtomicInt*)data, 0)) {
             qFree(*(void**)c);
         }
     }

@@ -372,8 +372,9 @@ public unsafe class Module1Tests
             c => Module1.ApplyFlagNine((SlotManager*)c),
         };
         int[] boxes = { 28, 32, 40, 36, 44, 48, 52, 56, 60, 64 };
-        // Only box v is checked when option v is applied: the handlers to panel 108 of slot 2,
-        // then ApplyFlag to panel 92 of slot 0, whose options (none on) LoadOptionBoxes loads into the boxes.
+        // Only box v is checked when option v is applied: the handlers to panel 108 of slot 2, then
+        // ApplyFlag to panel 92 of slot 0, whose options (none on) LoadOptionBoxes loads into the
+        // boxes.
         for (int pass = 0; pass < 2; pass++) {
             int panel = Int(m, 108 - 16 * pass);
             for (int v = 0; v < 10; v++) {
